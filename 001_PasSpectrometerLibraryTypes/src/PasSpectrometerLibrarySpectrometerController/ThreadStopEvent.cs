@@ -1,0 +1,7 @@
+namespace PasSpectrometerLibrarySpectrometerController
+{
+    /// <summary>
+    /// Signature for handlers with no arguments and no result.
+    /// </summary>
+    public delegate void ThreadStop();
+}
