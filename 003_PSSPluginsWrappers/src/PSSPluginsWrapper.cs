@@ -46,6 +46,14 @@ namespace PSSPluginsWrappers
             this.m_timeStamp = DateTime.MinValue;
         }
 
+        internal Context(string userName, string computerName, string description, DateTime timeStamp)
+        {
+            this.m_userName = userName;
+            this.m_computerName = computerName;
+            this.m_description = description;
+            this.m_timeStamp = timeStamp;
+        }
+
         /// <summary>
         /// The leading dash in each display name is part of the label text shown to users.
         /// </summary>
@@ -72,6 +80,12 @@ namespace PSSPluginsWrappers
 
         internal HeadDescription()
         {
+        }
+
+        internal HeadDescription(string serial, string type)
+        {
+            m_serial = serial;
+            m_type = type;
         }
 
         public string Serial => m_serial;
@@ -118,6 +132,20 @@ namespace PSSPluginsWrappers
             this.m_wavelengthMin = 0;
             this.m_wavelengthMax = 0;
             this.m_wavelengthRamanLaser = 0;
+        }
+
+        internal SpectrometerDescription(int adConverterBits, string polychromatorSerial, string detectorSerial, string controllerSerial, string controllerFWVersion, string slitID, string spectrometerType, double wavelengthMin, double wavelengthMax, double wavelengthRamanLaser) : this()
+        {
+            this.m_adConverterBits = adConverterBits;
+            this.m_polychromatorSerial = polychromatorSerial;
+            this.m_detectorSerial = detectorSerial;
+            this.m_controllerSerial = controllerSerial;
+            this.m_controllerFWVersion = controllerFWVersion;
+            this.m_slitID = slitID;
+            this.m_spectrometerType = spectrometerType;
+            this.m_wavelengthMin = wavelengthMin;
+            this.m_wavelengthMax = wavelengthMax;
+            this.m_wavelengthRamanLaser = wavelengthRamanLaser;
         }
 
         public int ADConverterBits => m_adConverterBits;
@@ -436,6 +464,16 @@ namespace PSSPluginsWrappers
                 throw new ArgumentException("Unexpected input ports number");
             return 4;
         }
+
+        protected override unsafe void SetParameters(double time, bool dark, bool reference, int average)
+        {
+            Spectrometer->Device.SetParameters(time, dark, reference, average);
+        }
+
+        public unsafe void SetTriggersParameters(bool startTrigger, TriggerModePSS triggerMode0, double triggerDebounceDelay0, TriggerModePSS triggerMode1, double triggerDebounceDelay1, double triggerTimeout)
+        {
+            Spectrometer->Device.Triggers = new object[] { startTrigger, triggerMode0, triggerDebounceDelay0, triggerMode1, triggerDebounceDelay1, triggerTimeout };
+        }
     }
 
     public class SpectrometerWrapperPSS2 : SpectrometerWrapperBase
@@ -465,6 +503,21 @@ namespace PSSPluginsWrappers
             // example, mask 0x0003 reads bits 0x0300, and a raw 0x0200 comes back as 0x0002.
             return ((int)ReadIO((mask & 0xFFFF) << 8) >> 8) & 0xFFFF;
         }
+
+        protected override unsafe void SetParameters(double time, bool dark, bool reference, int average)
+        {
+            Spectrometer->Device.SetParameters(time, dark, reference, average);
+        }
+
+        public unsafe void SetTriggersParameters(TriggerModePSS2 scanTriggerMode, TriggerModePSS2 sweepTriggerMode, TriggerSignalModePSS2 triggerSignalMode, int scanTriggerPort, int sweepTriggerPort)
+        {
+            Spectrometer->Device.Triggers = new object[] { scanTriggerMode, sweepTriggerMode, triggerSignalMode, scanTriggerPort, sweepTriggerPort };
+        }
+
+        public unsafe void SetAdditionalParameters(int fscanTransferBlocks)
+        {
+            Spectrometer->Device.TransferBlocks = fscanTransferBlocks;
+        }
     }
 
     /// <summary>
@@ -479,6 +532,11 @@ namespace PSSPluginsWrappers
 
         public unsafe SpectrometerWrapperSimulation(Garnotix.PSS.Common.SpectrometerBase* spectrometer) : base(spectrometer)
         {
+        }
+
+        protected override unsafe void SetParameters(double time, bool dark, bool reference, int average)
+        {
+            Spectrometer->Device.SetParameters(time, dark, reference, average);
         }
     }
 
