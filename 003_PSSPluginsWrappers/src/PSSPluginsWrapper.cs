@@ -549,6 +549,11 @@ namespace PSSPluginsWrappers
         public unsafe PredictorWrapperSlQuanPredict(Garnotix.PSS.Common.PredictorBase* predictor) : base(predictor)
         {
         }
+
+        public void SetParameters(string calibration, string model, bool darkCorrected)
+        {
+            throw new NotImplementedException();
+        }
     }
 
     public class PredictorWrapperLayerThickness : PredictorWrapper
@@ -559,6 +564,11 @@ namespace PSSPluginsWrappers
 
         public unsafe PredictorWrapperLayerThickness(Garnotix.PSS.Common.PredictorBase* predictor) : base(predictor)
         {
+        }
+
+        public void SetParameters(double refractiveIndex, double minimalThickness, double maximalThickness, double fftThreshold, bool darkCorrected)
+        {
+            throw new NotImplementedException();
         }
     }
 
@@ -571,6 +581,11 @@ namespace PSSPluginsWrappers
         public unsafe PredictorWrapperSimcaQPredict(Garnotix.PSS.Common.PredictorBase* predictor) : base(predictor)
         {
         }
+
+        public void SetParameters(string modelName, string projectName, bool darkCorrected, XUnit xUnit, YUnit yUnit, double wavelengthMax, double wavelengthMin, string password, string oemLicenseFilePassword)
+        {
+            throw new NotImplementedException();
+        }
     }
 
     public class PredictorWrapperOlupPredict : PredictorWrapper
@@ -581,6 +596,11 @@ namespace PSSPluginsWrappers
 
         public unsafe PredictorWrapperOlupPredict(Garnotix.PSS.Common.PredictorBase* predictor) : base(predictor)
         {
+        }
+
+        public void SetParameters(string modelName, bool darkCorrected, PredictorOlupResultLevel resultLevel, PredictorOlupOutlierDetection outlierDetection, PredictorOlupPretreatments doPretreatments, int usedComponents, XUnit xUnit, YUnit yUnit, PredictorOlupSigned olupSigned, double wavelengthMax, double wavelengthMin, string password)
+        {
+            throw new NotImplementedException();
         }
     }
 

@@ -150,7 +150,7 @@ namespace PasSpectrometerLibraryAutomaticIntegrationTime
             // at most four spectra are taken.
             for (int i = 0; i < m_integrationTimeRepeats; i++)
             {
-                spectrumData = spectrometerController.GetReferenceSpectrum(channel, integrationTime, avarage, false, MeasurementTypeReference.IntensityCounts);
+                spectrumData = spectrometerController.GetReferenceSpectrum(channel, integrationTime, avarage, false, MeasurementTypeReference.IntensityCounts, XUnit.Pixel, null);
 
                 if (spectrumData == null)
                 {

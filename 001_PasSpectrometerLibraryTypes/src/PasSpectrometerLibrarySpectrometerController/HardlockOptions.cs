@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Resources;
-using Polytec.Interop.PolyHardlock;
+using Garnotix.Interop.Hardlock;
 
 namespace PasSpectrometerLibrarySpectrometerController
 {
@@ -135,7 +135,7 @@ namespace PasSpectrometerLibrarySpectrometerController
 				return;
 			try
 			{
-				this.m_hardlock = new Polytec.Interop.PolyHardlock.HardlockClass();
+				this.m_hardlock = new Garnotix.Interop.Hardlock.HardlockClass();
 				this.m_hardlock.OpenEx(HardlockApplication, 2002U, AnyLicenseSource);
 				this.m_hardlock.PeriodicVerification = true;
 			}

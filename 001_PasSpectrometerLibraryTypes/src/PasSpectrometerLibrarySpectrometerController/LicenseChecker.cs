@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
-using Polytec.Interop.PolyHardlock;
+using Garnotix.Interop.Hardlock;
 
 namespace PasSpectrometerLibrarySpectrometerController
 {

@@ -1,7 +1,6 @@
 using PasSpectrometerLibrarySpectrometerController;
 using PasSpectrometerLibraryTypes;
 
-using Polytec.PSS.Plugins.Spectrometer;
 using PSSPluginsWrappers;
 
 using System;
@@ -433,7 +432,7 @@ namespace PasSpectrometerLibrarySpectrometerController
                 string ip = string.Format("{0}:{1}", spectrometerIP, spectrometerPort);
                 // heads must not be null. Entries of type Type_None count as channels without a
                 // head.
-                bool usesHeads = heads.Any(el => SpectrometerConstants.HeadType.Type_None != el.Value.HeadType);
+                bool usesHeads = heads.Any(el => HeadType.None != el.Value.HeadType);
                 bool usesMultiplexer = true;
                 SpectrometerPluginType = spectrometerType;
 
@@ -465,7 +464,7 @@ namespace PasSpectrometerLibrarySpectrometerController
 
                     heads.ToList().ForEach(el =>
                     {
-                        if (SpectrometerConstants.HeadType.Type_None == el.Value.HeadType)
+                        if (HeadType.None == el.Value.HeadType)
                         {
                             return;
                         }
@@ -510,7 +509,7 @@ namespace PasSpectrometerLibrarySpectrometerController
                     // Compares requested heads against created ones. For example, three heads of a
                     // type other than Type_None with only two created gives 3 against 2, and the
                     // initialization fails.
-                    if (heads.Count(el => SpectrometerConstants.HeadType.Type_None != el.Value.HeadType) != m_heads.Count)
+                    if (heads.Count(el => HeadType.None != el.Value.HeadType) != m_heads.Count)
                     {
                         throw new WarningException("Can't create head(s)");
                     }
@@ -2375,7 +2374,7 @@ namespace PasSpectrometerLibrarySpectrometerController
                 // Measures a new dark at the reference's integration time, which also replaces the
                 // dark kept for the channel. The returned ID refers to the stored dark in counts
                 // over wavelength in nm, without super-sampling.
-                dark = GetDarkSpectrum(channel, reference.IntegrationTime, darkAverage, MeasurementTypeDark.IntensityCounts, XUnit.Wavelength_nm, null);
+                dark = GetDarkSpectrum(channel, reference.IntegrationTime, darkAverage, MeasurementTypeDark.IntensityCounts, XUnit.Nanometers, null);
 
                 return new PreloadedDarkAndReference(null, referenceFileName, dark.ID, reference.ID, reference.IntegrationTime);
             }
@@ -2415,10 +2414,10 @@ namespace PasSpectrometerLibrarySpectrometerController
                 // Both darks are measured with forReference false. Each one replaces the dark kept
                 // for the channel, so only the last stays there; both remain in storage under
                 // their own IDs.
-                darkForReference = GetDarkSpectrum(channel, reference.IntegrationTime, darkAverage, MeasurementTypeDark.IntensityCounts, XUnit.Wavelength_nm, null);
+                darkForReference = GetDarkSpectrum(channel, reference.IntegrationTime, darkAverage, MeasurementTypeDark.IntensityCounts, XUnit.Nanometers, null);
 
                 // Measured at the sample's integration time rather than the reference's.
-                dark = GetDarkSpectrum(channel, integrationTime, darkAverage, MeasurementTypeDark.IntensityCounts, XUnit.Wavelength_nm, null);
+                dark = GetDarkSpectrum(channel, integrationTime, darkAverage, MeasurementTypeDark.IntensityCounts, XUnit.Nanometers, null);
 
                 return new PreloadedDarkAndReferenceVariousIntegrationTime(null, referenceFileName, null, dark.ID, reference.ID, darkForReference.ID, integrationTime, reference.IntegrationTime);
             }

@@ -8,8 +8,7 @@ namespace PasSpectrometerLibraryTypes
         /// </summary>
         public static bool IsReferenceRequired(this MeasurementTypeSample type)
         {
-            return (  MeasurementTypeSample.IsInvalid                   != type) &&
-                   (  MeasurementTypeSample.IntensityCountsPerSecond    != type) &&
+            return (  MeasurementTypeSample.IntensityCountsPerSecond    != type) &&
                    (  MeasurementTypeSample.PercentOfMaximum            != type);
         }
     }
