@@ -64,14 +64,14 @@ namespace PSSPluginsWrappers
             return new SpectraFileIoAcsiiWrapper(PSSPluginManager.CreateSpectraFileIo(SpectraFileFormat.Ascii));
         }
 
-        public SpectraFileIoSpcWrapper CreateSpectraFileIoSpc()
+        public unsafe SpectraFileIoSpcWrapper CreateSpectraFileIoSpc()
         {
-            return null;
+            return new SpectraFileIoSpcWrapper(PSSPluginManager.CreateSpectraFileIo(SpectraFileFormat.Spc));
         }
 
-        public SpectraFileIoCpfWrapper CreateSpectraFileIoCpf()
+        public unsafe SpectraFileIoCpfWrapper CreateSpectraFileIoCpf()
         {
-            return null;
+            return new SpectraFileIoCpfWrapper(PSSPluginManager.CreateSpectraFileIo(SpectraFileFormat.Cpf));
         }
 
         public PredictorWrapperSlQuanPredict CreatePredictorSlQuanPredict()

@@ -20,6 +20,9 @@ namespace Garnotix.PSS.Common
         public static SpectrometerBase* CreateSpectrometer(SpectrometerModel model) { throw new NotImplementedException(); }
         public static SensorHeadBase* CreateHead(std.ch* name) { throw new NotImplementedException(); }
         public static MultiplexerBase* CreateMultiplexerTTL() { throw new NotImplementedException(); }
-        public static SpectraFileIoBase* CreateSpectraFileIo(SpectraFileFormat format) { throw new NotImplementedException(); }
+        public static SpectraFileIoBase* CreateSpectraFileIo(SpectraFileFormat format)
+        {
+            return SpectraFileIoBase.Create(format);
+        }
     }
 }

@@ -22,6 +22,7 @@ namespace Garnotix.PSS.Common
 
         internal SpectraFile File => (SpectraFile)GCHandle.FromIntPtr(file).Target;
 
+        public static SpectraFileIoBase* Create(SpectraFileFormat format) { throw new NotImplementedException(); }
         public std.ch* Save(std.ch* p0, Spectrum* spectrum) { throw new NotImplementedException(); }
         public std.jg* Load(std.jg* p0, std.ch* path, bool* signalStop) { throw new NotImplementedException(); }
         public Spectrum* LoadRaw(std.ch* path) { throw new NotImplementedException(); }
