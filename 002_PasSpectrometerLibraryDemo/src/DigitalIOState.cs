@@ -1,4 +1,3 @@
-using PasSpectrometerLibrary;
 using PSSToolsLibrary;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

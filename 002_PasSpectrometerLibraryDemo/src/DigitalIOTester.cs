@@ -77,7 +77,7 @@ namespace PasSpectrometerLibraryDemo
                 SpectrometerController controller = Program.SpectrometerController;
 
                 // Read and update the state if neccessary:
-                int[] inputState = m_state.FunctionSet == FunctionSets.Function ? GetIOInput(controller) : GetIOInputChannel(controller);
+                int[] inputState = m_state.FunctionSet == FunctionSet.MaskFunctions ? GetIOInput(controller) : GetIOInputChannel(controller);
                 if (!inputState.SequenceEqual(m_state.InputState))
                 {
                     m_state.InputState = inputState;
@@ -85,14 +85,14 @@ namespace PasSpectrometerLibraryDemo
                 }
 
                 // Set and update the state if neccessary:
-                var outputState = m_state.FunctionSet == FunctionSets.Function ? GetIOOutput(controller) : GetIOOutputChannel(controller);
+                var outputState = m_state.FunctionSet == FunctionSet.MaskFunctions ? GetIOOutput(controller) : GetIOOutputChannel(controller);
                 // A mismatch here means either the grid's output values were edited or the device
                 // changed on its own. Either way, the values in m_state.OutputState are written to
                 // the device.
                 if (!outputState.SequenceEqual(m_state.OutputState))
                 {
                     // Set the state:
-                    if (m_state.FunctionSet == FunctionSets.Function)
+                    if (m_state.FunctionSet == FunctionSet.MaskFunctions)
                     {
                         SetIOOutput(controller, m_state.OutputState);
                     }
@@ -102,7 +102,7 @@ namespace PasSpectrometerLibraryDemo
                     }
 
                     // Read and update:
-                    outputState = m_state.FunctionSet == FunctionSets.Function ? GetIOOutput(controller) : GetIOOutputChannel(controller);
+                    outputState = m_state.FunctionSet == FunctionSet.MaskFunctions ? GetIOOutput(controller) : GetIOOutputChannel(controller);
                     m_state.OutputState = outputState;
                     fUpdateState = true;
                 }

@@ -51,8 +51,10 @@ namespace PasSpectrometerLibraryDemo
             this.Icon = global::PasSpectrometerLibraryDemo.Properties.Resources.App;
 
             // This replaces the designer's type-only data source with this instance, so the
-            // bindings read live values.
+            // bindings read live values. mono drops the type list's DataMember when its data
+            // source is set, so it is set again here.
             formMainBindingSource.DataSource = this;
+            spectrumTypesBindingSource.DataMember = "SpectrumTypes";
 
             buttonConnect.DataBindings.Add("Enabled", formMainBindingSource, "IsConnectEnabled");
             buttonDisconnect.DataBindings.Add("Enabled", formMainBindingSource, "IsDisconnectEnabled");
@@ -134,9 +136,9 @@ namespace PasSpectrometerLibraryDemo
 
         private void SerializeProperties()
         {
-            // The setting is switched to provider-specific serialization before the serialized
-            // string is assigned.
-            global::PasSpectrometerLibraryDemo.Properties.Settings.Default.Properties["MeasurementSettings"].SerializeAs = System.Configuration.SettingsSerializeAs.ProviderSpecific;
+            // The setting is stored as plain text; mono's settings provider cannot store the
+            // provider-specific form.
+            global::PasSpectrometerLibraryDemo.Properties.Settings.Default.Properties["MeasurementSettings"].SerializeAs = System.Configuration.SettingsSerializeAs.String;
             global::PasSpectrometerLibraryDemo.Properties.Settings.Default.MeasurementSettings = PSSToolsLibrarySerialization.Serializer.Serialize(TestParameters);
         }
 
@@ -285,14 +287,14 @@ namespace PasSpectrometerLibraryDemo
 
                     // Nanometres are used only with linear interpolation. Every other mapping,
                     // supersampling included, plots in pixels.
-                    XUnit xunit = WavelengthMapping.LinearInterpolation == TestParameters.WavelengthMapping ? XUnit.Nm : XUnit.Pix;
+                    XUnit xunit = WavelengthMapping.LinearInterpolation == TestParameters.WavelengthMapping ? XUnit.Nanometers : XUnit.Pixel;
                     // Supersampling parameters are passed only when supersampling is the chosen
                     // mapping; otherwise they are null.
                     SuperSamplingParameters superSamplingParameters = WavelengthMapping.Supersampling == TestParameters.WavelengthMapping ? TestParameters.ParametersSuperSampling.PSSPluginsWrappersSuperSamplingParameters : null;
                     var sd = TestParameters.SubtractDark;
                     if (SpectrumType.Dark == spectrumType)
                     {                        
-                        returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.SimpleMeasurement, xunit, superSamplingParameters);
+                        returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.IntensityCounts, xunit, superSamplingParameters);
                         ++receivedSpectra;
                     }
                     else if (SpectrumType.Reference == spectrumType)
@@ -302,7 +304,7 @@ namespace PasSpectrometerLibraryDemo
                         // the measurement is needed.
                         if (!Program.SpectrometerController.IsDarkCompatible(channel, integrationTime))
                         {
-                            returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.SimpleMeasurement, xunit, superSamplingParameters);
+                            returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.IntensityCounts, xunit, superSamplingParameters);
                             Program.SpectrometerController.RemoveSpectrum(returnedSpectrum.ID);
                             ++receivedSpectra;
                         }
@@ -310,14 +312,14 @@ namespace PasSpectrometerLibraryDemo
                         // The internal reference is switched on for reference spectra and off
                         // again before sample spectra.
                         Program.SpectrometerController.UseInternalRef(channel, true);
-                        returnedSpectrum = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, sd, MeasurementTypeReference.SimpleMeasurement, xunit, superSamplingParameters);
+                        returnedSpectrum = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, sd, MeasurementTypeReference.IntensityCounts, xunit, superSamplingParameters);
                         ++receivedSpectra;
                     }
                     else if (SpectrumType.Sample == spectrumType)
                     {
                         if (!Program.SpectrometerController.IsDarkCompatible(channel, integrationTime))
                         {
-                            returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.SimpleMeasurement, xunit, superSamplingParameters);
+                            returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.IntensityCounts, xunit, superSamplingParameters);
                             Program.SpectrometerController.RemoveSpectrum(returnedSpectrum.ID);
                             ++receivedSpectra;
                         }
@@ -330,21 +332,21 @@ namespace PasSpectrometerLibraryDemo
                             if (!Program.SpectrometerController.IsReferenceCompatible(channel, integrationTime))
                             {
                                 Program.SpectrometerController.UseInternalRef(channel, true);
-                                returnedSpectrum = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, sd, MeasurementTypeReference.SimpleMeasurement, xunit, superSamplingParameters);
+                                returnedSpectrum = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, sd, MeasurementTypeReference.IntensityCounts, xunit, superSamplingParameters);
                                 Program.SpectrometerController.RemoveSpectrum(returnedSpectrum.ID);
                                 ++receivedSpectra;
                             }
                         }
 
                         Program.SpectrometerController.UseInternalRef(channel, false);
-                        returnedSpectrum = Program.SpectrometerController.GetSampleSpectrum(channel, integrationTime, TestParameters.Average, sd, TestParameters.MeasurementTypeSample, xunit, superSamplingParameters);
+                        returnedSpectrum = Program.SpectrometerController.GetSampleSpectrum(channel, integrationTime, TestParameters.Average, sd, TestParameters.MeasurementTypeSample, xunit, superSamplingParameters, null);
                         ++receivedSpectra;
                     }
                     else if (SpectrumType.MultipleSampleSpectra == spectrumType)
                     {
                         if (!Program.SpectrometerController.IsDarkCompatible(channel, integrationTime))
                         {
-                            returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.SimpleMeasurement, xunit, superSamplingParameters);
+                            returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.IntensityCounts, xunit, superSamplingParameters);
                             Program.SpectrometerController.RemoveSpectrum(returnedSpectrum.ID);
                             ++receivedSpectra;
                         }
@@ -354,7 +356,7 @@ namespace PasSpectrometerLibraryDemo
                             if (!Program.SpectrometerController.IsReferenceCompatible(channel, integrationTime))
                             {
                                 Program.SpectrometerController.UseInternalRef(channel, true);
-                                returnedSpectrum = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, sd, MeasurementTypeReference.SimpleMeasurement, xunit, superSamplingParameters);
+                                returnedSpectrum = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, sd, MeasurementTypeReference.IntensityCounts, xunit, superSamplingParameters);
                                 Program.SpectrometerController.RemoveSpectrum(returnedSpectrum.ID);
                                 ++receivedSpectra;
                             }
@@ -383,7 +385,7 @@ namespace PasSpectrometerLibraryDemo
                         // exits.
                         while (true)
                         {
-                            PasSpectrometerLibraryTypes.Spectrum spectrum = Program.SpectrometerController.GetSpectrum(channel, sd, false, TestParameters.MeasurementTypeSample, xunit, superSamplingParameters);
+                            PasSpectrometerLibraryTypes.Spectrum spectrum = Program.SpectrometerController.GetSpectrum(channel, sd, false, TestParameters.MeasurementTypeSample, xunit, superSamplingParameters, null);
                             if (spectrum == null)
                                 break;
                             if (returnedSpectrum != null)
@@ -411,19 +413,19 @@ namespace PasSpectrometerLibraryDemo
 
                         // Predictions always use pixel units, no supersampling and no dark
                         // subtraction, whatever the settings say.
-                        xunit = XUnit.Pix;
+                        xunit = XUnit.Pixel;
                         superSamplingParameters = null;
                         // The order matters here: the reference is taken with the internal
                         // reference on, then the dark and the sample with it off.
                         Program.SpectrometerController.UseInternalRef(channel, true);
-                        var reference = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, false, MeasurementTypeReference.SimpleMeasurement, xunit, superSamplingParameters);
+                        var reference = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, false, MeasurementTypeReference.IntensityCounts, xunit, superSamplingParameters);
                         ++receivedSpectra;
 
                         Program.SpectrometerController.UseInternalRef(channel, false);
-                        var dark = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.SimpleMeasurement, xunit, superSamplingParameters);
+                        var dark = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.IntensityCounts, xunit, superSamplingParameters);
                         ++receivedSpectra;
 
-                        var sample = Program.SpectrometerController.GetSampleSpectrum(channel, integrationTime, TestParameters.Average, false, MeasurementTypeSample.SimpleMeasurement, xunit, superSamplingParameters);
+                        var sample = Program.SpectrometerController.GetSampleSpectrum(channel, integrationTime, TestParameters.Average, false, MeasurementTypeSample.IntensityCounts, xunit, superSamplingParameters, null);
                         ++receivedSpectra;
 
                         // One prediction is made per calibration. Every spectrum except the first
@@ -470,7 +472,7 @@ namespace PasSpectrometerLibraryDemo
                         if (!Program.SpectrometerController.CanPredictLayerThickness)
                             throw new System.ComponentModel.WarningException("Can't predict - there is no predictor");
 
-                        xunit = XUnit.Pix;
+                        xunit = XUnit.Pixel;
                         superSamplingParameters = null;
                         Program.SpectrometerController.UseInternalRef(channel, true);
                         // On a real instrument the user is prompted before the reference and
@@ -479,18 +481,18 @@ namespace PasSpectrometerLibraryDemo
                         {
                             Helper.MessageBoxInvoke(this, "Please prepare the instrument for the reference measurement.", "Layer Thickness", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
                         }
-                        var reference = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, false, MeasurementTypeReference.SimpleMeasurement, xunit, superSamplingParameters);
+                        var reference = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, false, MeasurementTypeReference.IntensityCounts, xunit, superSamplingParameters);
                         ++receivedSpectra;
 
                         Program.SpectrometerController.UseInternalRef(channel, false);
-                        var dark = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.SimpleMeasurement, xunit, superSamplingParameters);
+                        var dark = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.IntensityCounts, xunit, superSamplingParameters);
                         ++receivedSpectra;
 
                         if (!m_simulation)
                         {
                             Helper.MessageBoxInvoke(this, "Please prepare the instrument for the sample measurement.", "Layer Thickness", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
                         }
-                        var sample = Program.SpectrometerController.GetSampleSpectrum(channel, integrationTime, TestParameters.Average, false, MeasurementTypeSample.SimpleMeasurement, xunit, superSamplingParameters);
+                        var sample = Program.SpectrometerController.GetSampleSpectrum(channel, integrationTime, TestParameters.Average, false, MeasurementTypeSample.IntensityCounts, xunit, superSamplingParameters, null);
                         ++receivedSpectra;
 
                         var prediction = Program.SpectrometerController.PredictLayerThickness(TestParameters.RefractiveIndex,
@@ -521,7 +523,7 @@ namespace PasSpectrometerLibraryDemo
                     {
                         if (!Program.SpectrometerController.IsDarkCompatible(channel, integrationTime))
                         {
-                            returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.SimpleMeasurement, xunit, superSamplingParameters);
+                            returnedSpectrum = Program.SpectrometerController.GetDarkSpectrum(channel, integrationTime, TestParameters.Average, MeasurementTypeDark.IntensityCounts, xunit, superSamplingParameters);
                             Program.SpectrometerController.RemoveSpectrum(returnedSpectrum.ID);
                             ++receivedSpectra;
                         }
@@ -531,7 +533,7 @@ namespace PasSpectrometerLibraryDemo
                             if (!Program.SpectrometerController.IsReferenceCompatible(channel, integrationTime))
                             {
                                 Program.SpectrometerController.UseInternalRef(channel, true);
-                                returnedSpectrum = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, sd, MeasurementTypeReference.SimpleMeasurement, xunit, superSamplingParameters);
+                                returnedSpectrum = Program.SpectrometerController.GetReferenceSpectrum(channel, integrationTime, TestParameters.Average, sd, MeasurementTypeReference.IntensityCounts, xunit, superSamplingParameters);
                                 Program.SpectrometerController.RemoveSpectrum(returnedSpectrum.ID);
                                 ++receivedSpectra;
                             }
@@ -556,7 +558,7 @@ namespace PasSpectrometerLibraryDemo
                         // SpectrumWithY.
                         for (int i = 0; i < count; i++)
                         {
-                            PasSpectrometerLibraryTypes.Spectrum spectrum = Program.SpectrometerController.GetSampleSpectrum(channel, integrationTime, TestParameters.Average, sd, TestParameters.MeasurementTypeSample, xunit, superSamplingParameters);
+                            PasSpectrometerLibraryTypes.Spectrum spectrum = Program.SpectrometerController.GetSampleSpectrum(channel, integrationTime, TestParameters.Average, sd, TestParameters.MeasurementTypeSample, xunit, superSamplingParameters, null);
                             if (spectrum == null)
                                 break;
 
@@ -639,7 +641,7 @@ namespace PasSpectrometerLibraryDemo
                     Program.SpectrometerController.ResetShutter();
                     ResetProgressBar();
                 }
-            }), new SpectrometerController.ThreadStop(() =>
+            }), new ThreadStop(() =>
             {
                 if (StopMeasurement != null)
                     StopMeasurement();
@@ -658,7 +660,7 @@ namespace PasSpectrometerLibraryDemo
             chartSpectrum.Series["Spectrum"].Points.DataBind(m_spectrum, "Item1", "Item2", null);
             chartSpectrum.ChartAreas[0].AxisX.Title = xUnit.ToString();
             // Wavenumber axes use two significant digits; other units use two decimals.
-            chartSpectrum.ChartAreas[0].AxisX.LabelStyle.Format = xUnit == XUnit.WN ? "g2" : "f2";
+            chartSpectrum.ChartAreas[0].AxisX.LabelStyle.Format = xUnit == XUnit.Wavenumber ? "g2" : "f2";
             // The net factor is 1e7 / 1e4 = 1000, rounded to one decimal. For example, 0.01234
             // becomes 12.3.
             IntegrationTime = Math.Round(integrationTime * 1e7 / 1e4, 1);

@@ -94,7 +94,7 @@ namespace PasSpectrometerLibraryDemo
 
         [System.ComponentModel.DataAnnotations.Display(Name = "X Unit")]
         [System.ComponentModel.Category("SuperSampling")]
-        [System.ComponentModel.DefaultValue(XUnit.nm)]
+        [System.ComponentModel.DefaultValue(XUnit.Nanometers)]
         public XUnit XUnit { get; set; }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace PasSpectrometerLibraryDemo
 
         [System.ComponentModel.DataAnnotations.Display(Name = "Spectrometer plugin type")]
         [System.ComponentModel.Category("A. Spectrometer Settings")]
-        [System.ComponentModel.DefaultValue(SpectrometerPluginType.PssWithGigabitEthernetIO)]
+        [System.ComponentModel.DefaultValue(SpectrometerPluginType.PSS)]
         public SpectrometerPluginType SpectrometerPluginType { get; set; }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace PasSpectrometerLibraryDemo
         public string SimulationPath { get; set; }
 
         [System.ComponentModel.Category("C. Head Settings")]
-        [System.ComponentModel.DefaultValue(HeadType.TecHead)]
+        [System.ComponentModel.DefaultValue(HeadType.HB01)]
         [System.ComponentModel.DataAnnotations.Display(Name = "Head type")]
         public HeadType HeadType { get; set; }
 
@@ -190,7 +190,7 @@ namespace PasSpectrometerLibraryDemo
         public WavelengthMapping WavelengthMapping { get; set; }
 
         [System.ComponentModel.Category("D. Measurement Settings")]
-        [System.ComponentModel.DefaultValue(MeasurementTypeSample.PixelSpectrum)]
+        [System.ComponentModel.DefaultValue(MeasurementTypeSample.IntensityCounts)]
         [System.ComponentModel.DataAnnotations.Display(Name = "Measurement Type Sample")]
         public MeasurementTypeSample MeasurementTypeSample { get; set; }
 
