@@ -1,5 +1,6 @@
-using System;
 using System.Collections.ObjectModel;
+using System.Linq;
+using Garnotix.PSS.Common;
 
 namespace PSSPluginsWrappers
 {
@@ -26,12 +27,12 @@ namespace PSSPluginsWrappers
     {
         public static Collection<string> Read(string fileName)
         {
-            throw new NotImplementedException();
+            return new Collection<string>(SlQuanPredictEngine.ReadCalibrations(fileName).Select(c => c.Name).Distinct().ToList());
         }
 
         public static Collection<SLQuanPredictMethodInfo> ReadMethodsInfo(string fileName)
         {
-            throw new NotImplementedException();
+            return new Collection<SLQuanPredictMethodInfo>(SlQuanPredictEngine.ReadCalibrations(fileName).Select(c => new SLQuanPredictMethodInfo(c.Method, c.Name)).ToList());
         }
     }
 
@@ -42,7 +43,7 @@ namespace PSSPluginsWrappers
     {
         public static Collection<string> Read(string fileName, string password, string oemLicenseFilePassword)
         {
-            throw new NotImplementedException();
+            return new Collection<string>(SimcaQEngine.ReadModels(fileName, password, oemLicenseFilePassword));
         }
     }
 
@@ -53,11 +54,28 @@ namespace PSSPluginsWrappers
     {
         public static OlupModelInfo Read(string fileName, string password)
         {
-            throw new NotImplementedException();
+            OlupModel model = OlupModel.Read(fileName, password);
+            return new OlupModelInfo(model.Name, model.Components.Count);
         }
     }
 
     public class OlupModelInfo
     {
+        private string m_name;
+
+        private int m_components;
+
+        internal OlupModelInfo(string name, int components)
+        {
+            m_name = name;
+            m_components = components;
+        }
+
+        public string Name => m_name;
+
+        /// <summary>
+        /// The number of components of the model.
+        /// </summary>
+        public int Components => m_components;
     }
 }

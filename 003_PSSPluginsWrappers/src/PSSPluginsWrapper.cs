@@ -550,9 +550,9 @@ namespace PSSPluginsWrappers
         {
         }
 
-        public void SetParameters(string calibration, string model, bool darkCorrected)
+        public unsafe void SetParameters(string calibration, string model, bool darkCorrected)
         {
-            throw new NotImplementedException();
+            ((Garnotix.PSS.Common.SlQuanPredictEngine)m_predictor->Engine).SetParameters(calibration, model, darkCorrected);
         }
     }
 
@@ -566,9 +566,9 @@ namespace PSSPluginsWrappers
         {
         }
 
-        public void SetParameters(double refractiveIndex, double minimalThickness, double maximalThickness, double fftThreshold, bool darkCorrected)
+        public unsafe void SetParameters(double refractiveIndex, double minimalThickness, double maximalThickness, double fftThreshold, bool darkCorrected)
         {
-            throw new NotImplementedException();
+            ((Garnotix.PSS.Common.LayerThicknessEngine)m_predictor->Engine).SetParameters(refractiveIndex, minimalThickness, maximalThickness, fftThreshold, darkCorrected);
         }
     }
 
@@ -582,9 +582,9 @@ namespace PSSPluginsWrappers
         {
         }
 
-        public void SetParameters(string modelName, string projectName, bool darkCorrected, XUnit xUnit, YUnit yUnit, double wavelengthMax, double wavelengthMin, string password, string oemLicenseFilePassword)
+        public unsafe void SetParameters(string modelName, string projectName, bool darkCorrected, XUnit xUnit, YUnit yUnit, double wavelengthMax, double wavelengthMin, string password, string oemLicenseFilePassword)
         {
-            throw new NotImplementedException();
+            ((Garnotix.PSS.Common.SimcaQEngine)m_predictor->Engine).SetParameters(modelName, projectName, darkCorrected, xUnit, yUnit, wavelengthMax, wavelengthMin, password, oemLicenseFilePassword);
         }
     }
 
@@ -598,9 +598,9 @@ namespace PSSPluginsWrappers
         {
         }
 
-        public void SetParameters(string modelName, bool darkCorrected, PredictorOlupResultLevel resultLevel, PredictorOlupOutlierDetection outlierDetection, PredictorOlupPretreatments doPretreatments, int usedComponents, XUnit xUnit, YUnit yUnit, PredictorOlupSigned olupSigned, double wavelengthMax, double wavelengthMin, string password)
+        public unsafe void SetParameters(string modelName, bool darkCorrected, PredictorOlupResultLevel resultLevel, PredictorOlupOutlierDetection outlierDetection, PredictorOlupPretreatments doPretreatments, int usedComponents, XUnit xUnit, YUnit yUnit, PredictorOlupSigned olupSigned, double wavelengthMax, double wavelengthMin, string password)
         {
-            throw new NotImplementedException();
+            ((Garnotix.PSS.Common.OlupEngine)m_predictor->Engine).SetParameters(modelName, darkCorrected, resultLevel, outlierDetection, doPretreatments, usedComponents, xUnit, yUnit, olupSigned, wavelengthMax, wavelengthMin, password);
         }
     }
 
@@ -623,6 +623,12 @@ namespace PSSPluginsWrappers
 
         internal SLQuanPredictMethodInfo()
         {
+        }
+
+        internal SLQuanPredictMethodInfo(string methodName, string calibrationName)
+        {
+            m_methodName = methodName;
+            m_calibrationName = calibrationName;
         }
 
         public string MethodName => m_methodName;

@@ -74,24 +74,24 @@ namespace PSSPluginsWrappers
             return new SpectraFileIoCpfWrapper(PSSPluginManager.CreateSpectraFileIo(SpectraFileFormat.Cpf));
         }
 
-        public PredictorWrapperSlQuanPredict CreatePredictorSlQuanPredict()
+        public unsafe PredictorWrapperSlQuanPredict CreatePredictorSlQuanPredict()
         {
-            return null;
+            return new PredictorWrapperSlQuanPredict(PredictorBase.Create(PredictorModel.SlQuanPredict));
         }
 
-        public PredictorWrapperLayerThickness CreatePredictorLayerThickness()
+        public unsafe PredictorWrapperLayerThickness CreatePredictorLayerThickness()
         {
-            return null;
+            return new PredictorWrapperLayerThickness(PredictorBase.Create(PredictorModel.LayerThickness));
         }
 
-        public PredictorWrapperSimcaQPredict CreatePredictorSimcaQ()
+        public unsafe PredictorWrapperSimcaQPredict CreatePredictorSimcaQ()
         {
-            return null;
+            return new PredictorWrapperSimcaQPredict(PredictorBase.Create(PredictorModel.SimcaQ));
         }
 
-        public PredictorWrapperOlupPredict CreatePredictorOlup()
+        public unsafe PredictorWrapperOlupPredict CreatePredictorOlup()
         {
-            return null;
+            return new PredictorWrapperOlupPredict(PredictorBase.Create(PredictorModel.Olup));
         }
 
         private static unsafe void delete(PSSPluginManagerSharedPtrContainer* manager)

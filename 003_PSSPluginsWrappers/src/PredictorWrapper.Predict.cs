@@ -4,9 +4,10 @@ namespace PSSPluginsWrappers
 {
     public abstract partial class PredictorWrapper
     {
-        public PSSPredictionWrapper Predict(PSSSpectrumWrapper dark, PSSSpectrumWrapper reference, PSSSpectrumWrapper sample, PSSSpectrumWrapper darkForReference)
+        public unsafe PSSPredictionWrapper Predict(PSSSpectrumWrapper dark, PSSSpectrumWrapper reference, PSSSpectrumWrapper sample, PSSSpectrumWrapper darkForReference)
         {
-            throw new System.NotImplementedException();
+            PredictorResult prediction = m_predictor->Predict(dark.RawSpectrum, reference.RawSpectrum, sample.RawSpectrum, darkForReference == null ? null : darkForReference.RawSpectrum);
+            return new PSSPredictionWrapper(prediction.result, prediction.leverage, prediction.reconstruction, new PSSSpectrumWrapper(prediction.spectrum));
         }
 
         private unsafe void Destroy()
