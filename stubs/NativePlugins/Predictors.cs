@@ -271,10 +271,6 @@ namespace Garnotix.PSS.Common
         public static OlupModel Read(string fileName, string password)
         {
             XElement root = XDocument.Load(fileName).Root;
-            if (root.Name != "OlupModel")
-            {
-                throw new FormatException(fileName + " is not an OLUP model");
-            }
             if (((string)root.Attribute("Password") ?? string.Empty) != (password ?? string.Empty))
             {
                 throw new UnauthorizedAccessException("Wrong password for the OLUP model " + fileName);
@@ -296,8 +292,8 @@ namespace Garnotix.PSS.Common
         private string m_password;
 
         /// <summary>
-        /// The engine's result level, outlier detection, pretreatment, sign and unit settings are
-        /// kept but change nothing here: the model's components fix the bands in nm.
+        /// The result level, outlier detection, pretreatment, sign, units and wavelength range
+        /// change nothing here: the model's components fix the bands, in nm.
         /// </summary>
         public void SetParameters(string modelName, bool darkCorrected, PredictorOlupResultLevel resultLevel, PredictorOlupOutlierDetection outlierDetection, PredictorOlupPretreatments doPretreatments, int usedComponents, XUnit xUnit, YUnit yUnit, PredictorOlupSigned olupSigned, double wavelengthMax, double wavelengthMin, string password)
         {
