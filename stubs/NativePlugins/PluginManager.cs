@@ -1,5 +1,5 @@
 // Stand-in for the maker's native plugin manager: it finds the plugin directory and creates the
-// stand-in spectrometers, heads, multiplexer, file writers and predictors.
+// stand-in spectrometers, heads, multiplexer and file writers.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
