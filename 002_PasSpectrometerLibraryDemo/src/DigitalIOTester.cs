@@ -110,9 +110,10 @@ namespace PasSpectrometerLibraryDemo
                 // Finally update:
                 if (fUpdateState)
                 {
-                    // Reassigning SelectedObject makes the grid reload, so it is only done when a
-                    // value changed.
+                    // Reassigning SelectedObject and refreshing make the grid reload, so it is
+                    // only done when a value changed; mono ignores the same object reassigned.
                     propertyGridIOStates.SelectedObject = m_state;
+                    propertyGridIOStates.Refresh();
                 }
             }
             catch (Exception ex)

@@ -51,10 +51,10 @@ namespace PasSpectrometerLibraryDemo
             this.Icon = global::PasSpectrometerLibraryDemo.Properties.Resources.App;
 
             // This replaces the designer's type-only data source with this instance, so the
-            // bindings read live values. mono drops the type list's DataMember when its data
-            // source is set, so it is set again here.
+            // bindings read live values. The type list is bound to its own values: chained to this
+            // instance, mono empties it and then drops the selection at every binding reset.
             formMainBindingSource.DataSource = this;
-            spectrumTypesBindingSource.DataMember = "SpectrumTypes";
+            spectrumTypesBindingSource.DataSource = SpectrumTypes;
 
             buttonConnect.DataBindings.Add("Enabled", formMainBindingSource, "IsConnectEnabled");
             buttonDisconnect.DataBindings.Add("Enabled", formMainBindingSource, "IsDisconnectEnabled");

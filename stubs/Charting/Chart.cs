@@ -194,7 +194,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
         private static string[] Labels(double min, double max, string format)
         {
             return Enumerable.Range(0, m_tickCount + 1)
-                             .Select(el => (min + (max - min) * el / m_tickCount).ToString(string.IsNullOrEmpty(format) ? "g4" : format, CultureInfo.CurrentCulture))
+                             .Select(el => (min + (max - min) * el / m_tickCount).ToString(string.IsNullOrEmpty(format) ? "G5" : format, CultureInfo.CurrentCulture))
                              .ToArray();
         }
 

@@ -111,9 +111,18 @@ namespace PSSToolsLibrary
             });
         }
 
+        /// <summary>
+        /// Moves the bar one step; a marquee has no steps and is left as it is.
+        /// </summary>
         public static void PerformStepProgressBar(ProgressBar progressBar, Control owner)
         {
-            Helper.Invoke(owner, () => progressBar.PerformStep());
+            Helper.Invoke(owner, () =>
+            {
+                if (progressBar.Style != ProgressBarStyle.Marquee)
+                {
+                    progressBar.PerformStep();
+                }
+            });
         }
     }
 }
