@@ -1,6 +1,10 @@
 using System;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
+using PasSpectrometerLibrarySpectrometerController;
 using PasSpectrometerLibraryTypes;
+using PSSPluginsWrappers;
 using Xunit;
 
 namespace PasSpectrometerLibrary.Tests
@@ -57,6 +61,37 @@ namespace PasSpectrometerLibrary.Tests
             Assert.True(MeasurementTypeSample.KubelkaMunk.IsReferenceRequired());
             Assert.False(MeasurementTypeSample.IntensityCountsPerSecond.IsReferenceRequired());
             Assert.False(MeasurementTypeSample.PercentOfMaximum.IsReferenceRequired());
+        }
+
+        [Fact]
+        public void ModelReadersListCalibrationsMethodsAndOlupModelsAndRefuseSimcaQ()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            try
+            {
+                string model = Path.Combine(directory, "model.cpf");
+                File.WriteAllText(model, "<Cpf><Series Name=\"Grain\"><Calibrations>" +
+                    "<Calibration Name=\"Protein\" Method=\"Wheat\" Offset=\"1\" Slope=\"4\" WavelengthMin=\"1150\" WavelengthMax=\"1250\"/>" +
+                    "<Calibration Name=\"Moisture\" Method=\"Barley\" Offset=\"0\" Slope=\"2\" WavelengthMin=\"1400\" WavelengthMax=\"1600\"/>" +
+                    "</Calibrations></Series></Cpf>");
+                string olup = Path.Combine(directory, "olup.xml");
+                File.WriteAllText(olup, "<OlupModel Name=\"Fat\" Password=\"secret\" Offset=\"1\"><Component Slope=\"2\" WavelengthMin=\"1150\" WavelengthMax=\"1250\"/></OlupModel>");
+
+                Assert.Equal(new[] { "Protein", "Moisture" }, SpectrometerController.GetCalibrations(model));
+                Assert.Equal(new[] { "Wheat/Protein", "Barley/Moisture" }, SpectrometerController.GetSLQuanPredictorMethodInfo(model).Select(el => el.MethodName + "/" + el.CalibrationName));
+
+                OlupModelInfo info = SpectrometerController.GetOlupModelInfo(olup, "secret");
+                Assert.Equal("Fat", info.Name);
+                Assert.Equal(1, info.Components);
+                Assert.Throws<UnauthorizedAccessException>(() => SpectrometerController.GetOlupModelInfo(olup, "guess"));
+
+                Assert.Throws<LicenseException>(() => SpectrometerController.GetSimcaQModels(model, "password", "oem password"));
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using PasSpectrometerLibraryAutomaticIntegrationTime;
 using PasSpectrometerLibrarySpectrometerController;
@@ -76,6 +77,18 @@ namespace PasSpectrometerLibrary.Tests
                 Thread.Sleep(10);
             }
             Assert.True(condition());
+        }
+
+        private unsafe delegate Garnotix.PSS.Common.SpectrometerBase* NativeSpectrometer(SpectrometerWrapperBase wrapper);
+
+        /// <summary>
+        /// The simulated device behind the controller's spectrometer, to see what reached it.
+        /// </summary>
+        private static unsafe Garnotix.PSS.Common.SimulatedDevice Device(SpectrometerController controller)
+        {
+            object wrapper = typeof(SpectrometerController).GetField("m_spectrometer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+            MethodInfo getter = typeof(SpectrometerWrapperBase).GetProperty("Spectrometer", BindingFlags.NonPublic | BindingFlags.Instance).GetGetMethod(true);
+            return ((NativeSpectrometer)Delegate.CreateDelegate(typeof(NativeSpectrometer), getter))((SpectrometerWrapperBase)wrapper)->Device;
         }
 
         private static IEnumerable<double> Expected(MeasurementTypeSample type, double[] sample, double[] reference, double time)
@@ -441,6 +454,61 @@ namespace PasSpectrometerLibrary.Tests
             controller = Open(SpectrometerPluginType.Simulation);
             Assert.Equal(4, controller.IOInputConfig);
             Assert.Equal(4, controller.IOOutputConfig);
+        }
+
+        [Fact]
+        public void DeviceSettingsReachTheDeviceOfTheirModelOnly()
+        {
+            SpectrometerController controller = SpectrometerController.SpectrometerControllerSingleton;
+            Action pss = () => controller.SetTriggersParametersPSS(true, default(TriggerModePSS), 0.1, default(TriggerModePSS), 0.2, 3);
+            Action pss2 = () => controller.SetTriggersParametersPSS2(default(TriggerModePSS2), default(TriggerModePSS2), default(TriggerSignalModePSS2), 1, 2);
+            controller.ResetShutter();
+            pss();
+            pss2();
+            controller.SetAdditionalParameters(4);
+
+            controller = Open(SpectrometerPluginType.PSS);
+            controller.ResetShutter();
+            pss();
+            pss2();
+            controller.SetAdditionalParameters(4);
+            Assert.Equal(new object[] { true, default(TriggerModePSS), 0.1, default(TriggerModePSS), 0.2, 3.0 }, Device(controller).Triggers);
+            Assert.Equal(0, Device(controller).TransferBlocks);
+
+            controller = Open(SpectrometerPluginType.PSS2);
+            controller.ResetShutter();
+            pss2();
+            pss();
+            controller.SetAdditionalParameters(4);
+            Assert.Equal(new object[] { default(TriggerModePSS2), default(TriggerModePSS2), default(TriggerSignalModePSS2), 1, 2 }, Device(controller).Triggers);
+            Assert.Equal(4, Device(controller).TransferBlocks);
+
+            controller = Open(SpectrometerPluginType.Simulation);
+            controller.ResetShutter();
+            pss();
+            pss2();
+            controller.SetAdditionalParameters(4);
+            Assert.Null(Device(controller).Triggers);
+            Assert.Equal(0, Device(controller).TransferBlocks);
+        }
+
+        [Fact]
+        public void PredictionsEndInTheLicenceRefusalWithoutADongle()
+        {
+            SpectrometerController controller = Open(SpectrometerPluginType.Simulation);
+            Assert.True(controller.CanPredictSlQuanPredict && controller.CanPredictLayerThickness && controller.CanPredictSimcaQ && controller.CanPredictOlup);
+            Assert.False(controller.CanPredictNovaMath);
+
+            Guid dark = controller.GetDarkSpectrum(0, m_time, 1, MeasurementTypeDark.IntensityCounts, XUnit.Nanometers, null).ID;
+            Guid reference = controller.GetReferenceSpectrum(0, m_time, 1, false, MeasurementTypeReference.IntensityCounts, XUnit.Nanometers, null).ID;
+            Guid sample = controller.GetSampleSpectrum(0, m_time, 1, false, MeasurementTypeSample.IntensityCounts, XUnit.Nanometers, null, null).ID;
+            string model = Path.Combine(m_directory, "model.cpf");
+            string refusal = "You don't have a license for the prediction";
+
+            Assert.Equal(refusal, Assert.Throws<WarningException>(() => controller.PredictSlQuanPredict("Protein", model, true, dark, reference, sample)).Message);
+            Assert.Equal(refusal, Assert.Throws<WarningException>(() => controller.PredictSimcaQ("model", "project", true, XUnit.Nanometers, YUnit.Absorbance, 1650, 850, "password", "oem", dark, reference, sample)).Message);
+            Assert.Equal(refusal, Assert.Throws<WarningException>(() => controller.PredictOLUP(model, true, default(PredictorOlupResultLevel), default(PredictorOlupOutlierDetection), default(PredictorOlupPretreatments), 1, XUnit.Nanometers, YUnit.Absorbance, default(PredictorOlupSigned), 1650, 850, "secret", dark, reference, sample, dark)).Message);
+            Assert.Equal("You don't have a license for the layer thickness prediction", Assert.Throws<WarningException>(() => controller.PredictLayerThickness(1.5, 1e-6, 1e-4, 0.1, true, dark, reference, sample)).Message);
         }
 
         [Fact]
