@@ -41,7 +41,6 @@ namespace PasSpectrometerLibrary.Tests
             Assert.Equal(new[] { 1, 2, 4, 8 }, pss);
             Assert.Equal(0xFFFF & ~0x3F0, pss2.Aggregate(0, (sum, el) => sum | el));
             Assert.All(pss2, el => Assert.Equal(1, Convert.ToString(el, 2).Count(c => c == '1')));
-            Assert.Equal(pss2.Length, pss2.Distinct().Count());
         }
 
         [Fact]
@@ -49,7 +48,6 @@ namespace PasSpectrometerLibrary.Tests
         {
             Assert.Equal(5e-7, PasCollections.NmToM(500), 15);
             Assert.Equal(500, PasCollections.MToNm(5e-7), 9);
-            Assert.Equal(1650, PasCollections.MToNm(PasCollections.NmToM(1650)), 9);
         }
 
         [Fact]

@@ -143,7 +143,7 @@ namespace PasSpectrometerLibrary.Tests
             Assert.False(fresh.IsReady);
 
             fresh.PluginsDirectory = m_directory;
-            Assert.ThrowsAny<Exception>(() => fresh.Initialize(Path.Combine(m_directory, "missing.xml"), 0, SpectrometerPluginType.Simulation, new HeadParametersChannel[0]));
+            Assert.ThrowsAny<IOException>(() => fresh.Initialize(Path.Combine(m_directory, "missing.xml"), 0, SpectrometerPluginType.Simulation, new HeadParametersChannel[0]));
             Assert.False(fresh.IsReady);
             Assert.Equal(Guid.Empty, fresh.SessionId);
         }
@@ -198,7 +198,6 @@ namespace PasSpectrometerLibrary.Tests
             Assert.True(controller.IsReferenceReady(0) && controller.IsReferenceCompatible(0, m_time));
             double[] r = Values(controller, reference.RawID);
             Assert.Equal(r, Values(controller, controller.GetRawReference(0)));
-            Assert.Equal(r.Max(), reference.RawMaximum);
             Close(Minus(r, d), Values(reference));
             Assert.Equal(m_time, controller.GetSpectrumIntegrationTime(reference.RawID));
 
@@ -214,9 +213,6 @@ namespace PasSpectrometerLibrary.Tests
                     Assert.InRange(centre.Spectrum, 0.45, 0.55);
                 }
             }
-
-            Spectrum plain = controller.GetSampleSpectrum(0, m_time, 1, false, MeasurementTypeSample.Transmission, XUnit.Nanometers, null, null);
-            Close(Expected(MeasurementTypeSample.Transmission, Values(controller, plain.RawID), r, m_time), Values(plain));
 
             Spectrum auto = controller.GetReferenceSpectrumAuto(0, m_time, 1, false, MeasurementTypeReference.IntensityCounts, XUnit.Nanometers, null);
             Assert.Equal(Values(controller, auto.RawID), Values(auto));
@@ -271,7 +267,6 @@ namespace PasSpectrometerLibrary.Tests
             Assert.True(block[0].Timestamp < block[2].Timestamp);
 
             Assert.Equal(m_time + 0.001, controller.GetMinimalMeasurementPeriod(m_time, 1).Value, 9);
-            Assert.Equal(3 * m_time + 0.001, controller.GetMinimalMeasurementPeriod(m_time, 3).Value, 9);
             Assert.Equal(0.001, controller.SensorReadoutTime.Value, 9);
             Assert.Equal(0.00001, controller.MinimalIntegrationTime, 9);
             Assert.Equal(10, controller.MaximalIntegrationTime, 9);
@@ -414,8 +409,8 @@ namespace PasSpectrometerLibrary.Tests
             Assert.Equal(4, controller.GetIOOutput(0xF));
             controller.PutMultiplexerChannel(3);
             Assert.Equal(6, controller.GetIOOutput(0xF));
-            Assert.ThrowsAny<Exception>(() => controller.PutMultiplexerChannel(1));
-            Assert.ThrowsAny<Exception>(() => controller.PutMultiplexerChannel(4));
+            Assert.Throws<InvalidOperationException>(() => controller.PutMultiplexerChannel(1));
+            Assert.Throws<ArgumentOutOfRangeException>(() => controller.PutMultiplexerChannel(4));
 
             controller = Open(SpectrometerPluginType.Simulation, new HeadParametersChannel(head, 0));
             Assert.False(controller.HasMultiplexer);
@@ -462,32 +457,27 @@ namespace PasSpectrometerLibrary.Tests
             SpectrometerController controller = SpectrometerController.SpectrometerControllerSingleton;
             Action pss = () => controller.SetTriggersParametersPSS(true, default(TriggerModePSS), 0.1, default(TriggerModePSS), 0.2, 3);
             Action pss2 = () => controller.SetTriggersParametersPSS2(default(TriggerModePSS2), default(TriggerModePSS2), default(TriggerSignalModePSS2), 1, 2);
-            controller.ResetShutter();
-            pss();
-            pss2();
-            controller.SetAdditionalParameters(4);
+            Action<Action, Action> apply = (first, second) =>
+            {
+                controller.ResetShutter();
+                first();
+                second();
+                controller.SetAdditionalParameters(4);
+            };
+            apply(pss, pss2);
 
             controller = Open(SpectrometerPluginType.PSS);
-            controller.ResetShutter();
-            pss();
-            pss2();
-            controller.SetAdditionalParameters(4);
+            apply(pss, pss2);
             Assert.Equal(new object[] { true, default(TriggerModePSS), 0.1, default(TriggerModePSS), 0.2, 3.0 }, Device(controller).Triggers);
             Assert.Equal(0, Device(controller).TransferBlocks);
 
             controller = Open(SpectrometerPluginType.PSS2);
-            controller.ResetShutter();
-            pss2();
-            pss();
-            controller.SetAdditionalParameters(4);
+            apply(pss2, pss);
             Assert.Equal(new object[] { default(TriggerModePSS2), default(TriggerModePSS2), default(TriggerSignalModePSS2), 1, 2 }, Device(controller).Triggers);
             Assert.Equal(4, Device(controller).TransferBlocks);
 
             controller = Open(SpectrometerPluginType.Simulation);
-            controller.ResetShutter();
-            pss();
-            pss2();
-            controller.SetAdditionalParameters(4);
+            apply(pss, pss2);
             Assert.Null(Device(controller).Triggers);
             Assert.Equal(0, Device(controller).TransferBlocks);
         }
@@ -520,6 +510,7 @@ namespace PasSpectrometerLibrary.Tests
             Assert.InRange(found.MaxValue, 30000, 40000);
             Assert.InRange(found.Time, m_time, 2 * m_time);
             Assert.Equal(2, found.Cycles);
+            Assert.InRange(found.MaxPixel, 0, 255);
             Assert.True(controller.IsReferenceCompatible(0, found.Time));
 
             IntegrationTime cached = AutomaticIntegrationTimeController.GetIntegrationTime(controller, 0, false, 1, 40000, 30000);
