@@ -29,7 +29,7 @@ namespace PasSpectrometerLibrarySpectrometerController
         /// </summary>
         private SpectrometerWrapperBase m_spectrometer;
         /// <summary>
-        /// Keyed by channel. It holds only channels whose head type is not Type_None and whose head
+        /// Keyed by channel. It holds only channels whose head type is not None and whose head
         /// could be created.
         /// </summary>
         private Dictionary<int, HeadWrapper> m_heads;
@@ -430,7 +430,7 @@ namespace PasSpectrometerLibrarySpectrometerController
                 // Network address in the form host:port; for example "pss" and 5000 give
                 // "pss:5000". A simulation passes the IP string on without the port.
                 string ip = string.Format("{0}:{1}", spectrometerIP, spectrometerPort);
-                // heads must not be null. Entries of type Type_None count as channels without a
+                // heads must not be null. Entries of type None count as channels without a
                 // head.
                 bool usesHeads = heads.Any(el => HeadType.None != el.Value.HeadType);
                 bool usesMultiplexer = true;
@@ -507,7 +507,7 @@ namespace PasSpectrometerLibrarySpectrometerController
                 if (usesHeads)
                 {
                     // Compares requested heads against created ones. For example, three heads of a
-                    // type other than Type_None with only two created gives 3 against 2, and the
+                    // type other than None with only two created gives 3 against 2, and the
                     // initialization fails.
                     if (heads.Count(el => HeadType.None != el.Value.HeadType) != m_heads.Count)
                     {
