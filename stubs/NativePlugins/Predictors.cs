@@ -110,8 +110,8 @@ namespace Garnotix.PSS.Common
             }
             finally
             {
-                Free(s);
-                Free(r);
+                Spectrum.Free(s);
+                Spectrum.Free(r);
             }
         }
 
@@ -127,16 +127,7 @@ namespace Garnotix.PSS.Common
             }
             finally
             {
-                Free(converted);
-            }
-        }
-
-        protected static void Free(Spectrum* spectrum)
-        {
-            if (spectrum != null)
-            {
-                spectrum->Destroy();
-                Spectrum.Delete(spectrum);
+                Spectrum.Free(converted);
             }
         }
 
@@ -185,7 +176,7 @@ namespace Garnotix.PSS.Common
             }
             catch
             {
-                Free(absorbance);
+                Spectrum.Free(absorbance);
                 throw;
             }
         }
@@ -402,7 +393,7 @@ namespace Garnotix.PSS.Common
             }
             catch
             {
-                Free(reflectance);
+                Spectrum.Free(reflectance);
                 throw;
             }
         }

@@ -199,7 +199,7 @@ namespace Garnotix.PSS.Common
                 {
                     foreach (IntPtr spectrum in m_ready)
                     {
-                        Free((Spectrum*)spectrum);
+                        Spectrum.Free((Spectrum*)spectrum);
                     }
                     m_ready.Clear();
                     m_native->availableSpectra = 0;
@@ -227,7 +227,7 @@ namespace Garnotix.PSS.Common
                 Spectrum* result = (Spectrum*)m_ready[index];
                 for (int i = 0; i < index; i++)
                 {
-                    Free((Spectrum*)m_ready[i]);
+                    Spectrum.Free((Spectrum*)m_ready[i]);
                 }
                 m_ready.RemoveRange(0, index + 1);
                 m_native->availableSpectra = (uint)m_ready.Count;
@@ -364,12 +364,6 @@ namespace Garnotix.PSS.Common
             info.Properties = new SpectrometerProperties(c1, c2, 0, null, null);
             info.Resampling = new SuperSamplingParameters();
             return Spectrum.Create(x, y, XUnit.Nanometers, YUnit.Counts, time, average, now.ToFileTimeUtc(), m_sensorTemperature, info);
-        }
-
-        private static void Free(Spectrum* spectrum)
-        {
-            spectrum->Destroy();
-            Spectrum.Delete(spectrum);
         }
     }
 

@@ -154,5 +154,17 @@ namespace Garnotix.PSS.Common
         {
             Marshal.FreeHGlobal((IntPtr)spectrum);
         }
+
+        /// <summary>
+        /// Destroys and deletes a spectrum the stand-in made and no wrapper owns; null is ignored.
+        /// </summary>
+        internal static void Free(Spectrum* spectrum)
+        {
+            if (spectrum != null)
+            {
+                spectrum->Destroy();
+                Delete(spectrum);
+            }
+        }
     }
 }
