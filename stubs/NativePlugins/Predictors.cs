@@ -1,5 +1,5 @@
-// Stand-in for the third-party chemometric engines behind the maker's predictor plugins
-// (see DESIGN §4): SLQuant and OLUP predict from the absorbance with the calibration data of their
+// Stand-in for the third-party chemometric engines behind the maker's predictor plugins:
+// SLQuant and OLUP predict from the absorbance with the calibration data of their
 // model files, layer thickness from the fringes of the reflectance; SIMCA-Q refuses every call,
 // because the engine's OEM licence file is not to be had.
 using System;
@@ -92,8 +92,9 @@ namespace Garnotix.PSS.Common
         public abstract PredictorResult Predict(Spectrum* dark, Spectrum* reference, Spectrum* sample, Spectrum* darkForReference);
 
         /// <summary>
-        /// Absorbance −log10(S/R) or reflectance S/R; with dark correction S−D over R−D_R, where
-        /// D_R is darkForReference, or D when it is null.
+        /// Absorbance −log10(S/R) or reflectance S/R, each in counts per second of its own
+        /// integration time; with dark correction S−D over R−D_R, where D_R is darkForReference, or
+        /// D when it is null.
         /// </summary>
         protected static Spectrum* Measure(bool absorbance, bool darkCorrected, Spectrum* dark, Spectrum* reference, Spectrum* sample, Spectrum* darkForReference)
         {

@@ -1,5 +1,6 @@
 // Stand-in for the spectrum arithmetic of the maker's native spectrometer plugins: each
-// operation returns a new native spectrum (see DESIGN §3.1).
+// operation returns a new native spectrum. The operations against a reference compare counts per
+// second, (y / t) / (y_ref / t_ref), each with its own spectrum's integration time.
 using System;
 using System.Collections.Generic;
 using PSSPluginsWrappers;
@@ -95,32 +96,41 @@ namespace Garnotix.PSS.Common
 
         public Spectrum* Transmittance(Spectrum* reference)
         {
-            return Combine(reference, YUnit.Transmittance, "Transmittance", (y, r) => y / r);
+            return Combine(reference, YUnit.Transmittance, "Transmittance", (y, r) => y / r, TimeRatio(reference));
         }
 
         public Spectrum* Reflectance(Spectrum* reference)
         {
-            return Combine(reference, YUnit.Reflectance, "Reflectance", (y, r) => y / r);
+            return Combine(reference, YUnit.Reflectance, "Reflectance", (y, r) => y / r, TimeRatio(reference));
         }
 
         public Spectrum* Absorbance(Spectrum* reference)
         {
-            return Combine(reference, YUnit.Absorbance, "Absorbance", (y, r) => -Math.Log10(y / r));
+            return Combine(reference, YUnit.Absorbance, "Absorbance", (y, r) => -Math.Log10(y / r), TimeRatio(reference));
         }
 
         public Spectrum* KubelkaMunk(Spectrum* reference)
         {
-            return Combine(reference, YUnit.KubelkaMunk, "KubelkaMunk", (y, r) => (1 - y / r) * (1 - y / r) / (2 * y / r));
+            return Combine(reference, YUnit.KubelkaMunk, "KubelkaMunk", (y, r) => (1 - y / r) * (1 - y / r) / (2 * y / r), TimeRatio(reference));
         }
 
         public Spectrum* RawFromReflectance(Spectrum* reference)
         {
-            return Combine(reference, YUnit.Counts, "RawFromReflectance", (y, r) => y * r);
+            return Combine(reference, YUnit.Counts, "RawFromReflectance", (y, r) => y * r, TimeRatio(reference));
         }
 
         public Spectrum* RawFromAbsorbance(Spectrum* reference)
         {
-            return Combine(reference, YUnit.Counts, "RawFromAbsorbance", (y, r) => Math.Pow(10, -y) * r);
+            return Combine(reference, YUnit.Counts, "RawFromAbsorbance", (y, r) => Math.Pow(10, -y) * r, TimeRatio(reference));
+        }
+
+        /// <summary>
+        /// t / t_ref, which scales the reference's counts to this spectrum's integration time, so
+        /// that the operations against a reference compare counts per second; 1 with equal times.
+        /// </summary>
+        private double TimeRatio(Spectrum* reference)
+        {
+            return integrationTime == reference->integrationTime ? 1 : integrationTime / reference->integrationTime;
         }
 
         /// <summary>
@@ -136,15 +146,15 @@ namespace Garnotix.PSS.Common
         }
 
         /// <summary>
-        /// A new spectrum with the same x and y[i] = operation(y[i], other[i]) (other 0 when null).
+        /// A new spectrum with the same x and y[i] = operation(y[i], otherScale·other[i]) (other 0 when null).
         /// </summary>
-        private Spectrum* Combine(Spectrum* other, YUnit unit, string operation, Func<double, double, double> function)
+        private Spectrum* Combine(Spectrum* other, YUnit unit, string operation, Func<double, double, double> function, double otherScale = 1)
         {
             double[] y = values.ToArray();
             double[] r = other == null ? new double[y.Length] : SameLength(other);
             for (int i = 0; i < y.Length; i++)
             {
-                y[i] = function(y[i], r[i]);
+                y[i] = function(y[i], r[i] * otherScale);
             }
             return With(wavelengths.ToArray(), y, xUnit, unit, Info.Derive(operation));
         }

@@ -230,7 +230,7 @@ namespace PasSpectrometerLibrary.Tests
             Assert.Equal(2 * m_time, controller.GetSpectrumIntegrationTime(longReference.RawID));
 
             Spectrum various = controller.GetSampleSpectrum(0, m_time, 1, true, MeasurementTypeSample.Transmission, XUnit.Nanometers, null, null, true);
-            Close(Expected(MeasurementTypeSample.Transmission, Minus(Values(controller, various.RawID), d), Minus(lr, dr), m_time), Values(various));
+            Close(Expected(MeasurementTypeSample.Transmission, Minus(Values(controller, various.RawID), d), Minus(lr, dr).Select(el => el / 2).ToArray(), m_time), Values(various));
 
             controller.ClearReference(0);
             Assert.False(controller.IsReferenceReady(0));
@@ -380,7 +380,7 @@ namespace PasSpectrometerLibrary.Tests
                 Assert.Equal(m_time, measuredVarious.IntegrationTimeForReference, 9);
                 Assert.True(controller.IsDarkCompatible(0, 2 * m_time));
                 sample = controller.GetSampleSpectrum(0, 2 * m_time, 1, true, MeasurementTypeSample.Absorbance, XUnit.Nanometers, null, measuredVarious);
-                double[] reflectanceReference = Minus(Values(controller, measuredVarious.ReferenceID), Values(controller, measuredVarious.DarkForReferenceID));
+                double[] reflectanceReference = Minus(Values(controller, measuredVarious.ReferenceID), Values(controller, measuredVarious.DarkForReferenceID)).Select(el => 2 * el).ToArray();
                 Close(Expected(MeasurementTypeSample.Absorbance, Minus(Values(controller, sample.RawID), Values(controller, measuredVarious.DarkID)), reflectanceReference, 2 * m_time), Values(sample));
             }
             finally
