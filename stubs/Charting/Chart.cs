@@ -366,10 +366,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
     public class ChartAreaCollection : Collection<ChartArea>
     {
-        public ChartArea this[string name]
-        {
-            get { return this.First(el => el.Name == name); }
-        }
     }
 
     public class SeriesCollection : Collection<Series>

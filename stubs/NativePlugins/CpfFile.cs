@@ -1,5 +1,5 @@
 // Stand-in for the maker's native CPF file plugin. The CPF format of the third-party engine has
-// no public description, so this writes and reads a plain XML layout of its own (see DESIGN §3.3).
+// no public description, so this writes and reads a plain XML layout of its own.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

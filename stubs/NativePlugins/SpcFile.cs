@@ -1,5 +1,5 @@
 // Stand-in for the maker's native SPC file plugin: writes and reads the published Galactic SPC
-// layout (new format 0x4B) with float x values and float y sub-files (see DESIGN §3.3).
+// layout (new format 0x4B) with float x values and float y sub-files.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,5 +1,5 @@
-// Stand-in for the maker's native spectra file plugins (ASCII, SPC, CPF writers and readers),
-// see DESIGN §3.3. This file holds the native object, the file naming shared by the formats and
+// Stand-in for the maker's native spectra file plugins (ASCII, SPC, CPF writers and readers).
+// This file holds the native object, the file naming shared by the formats and
 // the ASCII format; SPC and CPF are in SpcFile.cs and CpfFile.cs.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the maker's native spectrometer plugins (PSS, PSS2, Simulation) and the device
-// behind them: a simulated spectrometer (see DESIGN §3.2). It opens no connection.
+// behind them: a simulated spectrometer. It opens no connection.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

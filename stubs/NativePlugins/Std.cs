@@ -63,8 +63,6 @@ namespace std
         public Spectrum** __begin;
         public Spectrum** __end;
 
-        public int Count => (int)(__end - __begin);
-
         public jg* Assign(System.Collections.Generic.IList<IntPtr> spectra)
         {
             __begin = (Spectrum**)Marshal.AllocHGlobal(Math.Max(1, spectra.Count) * sizeof(Spectrum*));

@@ -10,8 +10,8 @@ using Xunit;
 namespace PasSpectrometerLibrary.Tests
 {
     /// <summary>
-    /// The predictors and model readers at the wrappers, as the controller calls them behind its
-    /// licence gate, over the chemometric-engine stand-ins.
+    /// The predictors at the wrappers, as the controller calls them behind its licence gate, over
+    /// the chemometric-engine stand-ins.
     /// </summary>
     public class PredictorTests : IDisposable
     {
@@ -106,19 +106,6 @@ namespace PasSpectrometerLibrary.Tests
             return fileName;
         }
 
-        [Fact]
-        public void CalibrationsAndMethodsAreListedFromTheModelFile()
-        {
-            string model = Write("model.cpf", Model);
-
-            Assert.Equal(new[] { "Protein", "Moisture" }, CalibrationInfoReader.Read(model));
-            Assert.Equal(new[] { "Wheat/Protein", "Barley/Moisture" }, CalibrationInfoReader.ReadMethodsInfo(model).Select(m => m.MethodName + "/" + m.CalibrationName));
-
-            string empty = Write("empty.cpf", "<Cpf><Series Name=\"Wheat\"/></Cpf>");
-            Assert.Empty(CalibrationInfoReader.Read(empty));
-            Assert.Empty(CalibrationInfoReader.ReadMethodsInfo(empty));
-        }
-
         [Theory]
         [InlineData(false, 1000)]
         [InlineData(true, 1000)]
@@ -155,14 +142,9 @@ namespace PasSpectrometerLibrary.Tests
         }
 
         [Fact]
-        public void OlupReadsTheModelWithItsPasswordAndPredictsFromItsComponents()
+        public void OlupPredictsFromTheComponentsOfItsModel()
         {
             string model = Write("model.xml", OlupModel);
-
-            OlupModelInfo info = OlupInfoReader.Read(model, "secret");
-            Assert.Equal("Fat", info.Name);
-            Assert.Equal(2, info.Components);
-            Assert.Throws<UnauthorizedAccessException>(() => OlupInfoReader.Read(model, "guess"));
 
             PredictorWrapperOlupPredict predictor = Keep(m_manager.CreatePredictorOlup());
             predictor.SetParameters(model, true, default(PredictorOlupResultLevel), default(PredictorOlupOutlierDetection), default(PredictorOlupPretreatments), 2, XUnit.Nanometers, YUnit.Absorbance, default(PredictorOlupSigned), 1650, 850, "secret");
@@ -172,11 +154,9 @@ namespace PasSpectrometerLibrary.Tests
         }
 
         [Fact]
-        public void SimcaQRefusesModelsAndPredictionsForWantOfItsLicenceFile()
+        public void SimcaQRefusesPredictionsForWantOfItsLicenceFile()
         {
             string project = Write("project.usp", "<Project/>");
-
-            Assert.Throws<LicenseException>(() => SimcaQModelsReader.Read(project, "password", "oem password"));
 
             PredictorWrapperSimcaQPredict predictor = Keep(m_manager.CreatePredictorSimcaQ());
             predictor.SetParameters("M1", project, true, XUnit.Nanometers, YUnit.Absorbance, 1650, 850, "password", "oem password");

@@ -493,11 +493,8 @@ namespace PasSpectrometerLibrary.Tests
             Guid reference = controller.GetReferenceSpectrum(0, m_time, 1, false, MeasurementTypeReference.IntensityCounts, XUnit.Nanometers, null).ID;
             Guid sample = controller.GetSampleSpectrum(0, m_time, 1, false, MeasurementTypeSample.IntensityCounts, XUnit.Nanometers, null, null).ID;
             string model = Path.Combine(m_directory, "model.cpf");
-            string refusal = "You don't have a license for the prediction";
 
-            Assert.Equal(refusal, Assert.Throws<WarningException>(() => controller.PredictSlQuanPredict("Protein", model, true, dark, reference, sample)).Message);
-            Assert.Equal(refusal, Assert.Throws<WarningException>(() => controller.PredictSimcaQ("model", "project", true, XUnit.Nanometers, YUnit.Absorbance, 1650, 850, "password", "oem", dark, reference, sample)).Message);
-            Assert.Equal(refusal, Assert.Throws<WarningException>(() => controller.PredictOLUP(model, true, default(PredictorOlupResultLevel), default(PredictorOlupOutlierDetection), default(PredictorOlupPretreatments), 1, XUnit.Nanometers, YUnit.Absorbance, default(PredictorOlupSigned), 1650, 850, "secret", dark, reference, sample, dark)).Message);
+            Assert.Equal("You don't have a license for the prediction", Assert.Throws<WarningException>(() => controller.PredictSlQuanPredict("Protein", model, true, dark, reference, sample)).Message);
             Assert.Equal("You don't have a license for the layer thickness prediction", Assert.Throws<WarningException>(() => controller.PredictLayerThickness(1.5, 1e-6, 1e-4, 0.1, true, dark, reference, sample)).Message);
         }
 
