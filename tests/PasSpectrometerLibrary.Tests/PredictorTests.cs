@@ -119,7 +119,7 @@ namespace PasSpectrometerLibrary.Tests
 
             Assert.Equal(1.5 + 4 * BandMean(1150, 1250), prediction.PredictionResult, 9);
             Assert.Equal(YUnit.Absorbance, prediction.Spectrum.YUnit);
-            Assert.Equal(A, prediction.Spectrum.SpectrumPoints.Select(p => p.Spectrum), new ToleranceComparer(1e-9));
+            SpectrometerControllerTests.Close(A, prediction.Spectrum.SpectrumPoints.Select(p => p.Spectrum));
         }
 
         [Fact]
@@ -161,26 +161,6 @@ namespace PasSpectrometerLibrary.Tests
             PredictorWrapperSimcaQPredict predictor = Keep(m_manager.CreatePredictorSimcaQ());
             predictor.SetParameters("M1", project, true, XUnit.Nanometers, YUnit.Absorbance, 1650, 850, "password", "oem password");
             Assert.Throws<LicenseException>(() => Predict(predictor, Spectra(Fill(0.5), true, 1000)));
-        }
-
-        private class ToleranceComparer : IEqualityComparer<double>
-        {
-            private readonly double m_tolerance;
-
-            public ToleranceComparer(double tolerance)
-            {
-                m_tolerance = tolerance;
-            }
-
-            public bool Equals(double a, double b)
-            {
-                return Math.Abs(a - b) <= m_tolerance;
-            }
-
-            public int GetHashCode(double value)
-            {
-                return 0;
-            }
         }
     }
 }

@@ -58,7 +58,7 @@ namespace PasSpectrometerLibrary.Tests
             return x.Zip(y, (a, b) => a - b).ToArray();
         }
 
-        private static void Close(IEnumerable<double> expected, IEnumerable<double> actual, double relative = 1e-9)
+        internal static void Close(IEnumerable<double> expected, IEnumerable<double> actual, double relative = 1e-9)
         {
             double[] e = expected.ToArray();
             double[] a = actual.ToArray();
