@@ -133,7 +133,7 @@ namespace PasSpectrometerLibraryDemo
         {
             int inputCount = controller.IOInputConfig;
             if (inputCount <= 0)
-                return null;
+                return new int[0];
 
             int mask = 0;
             // Create a bit map, according to the input number. For example: 1 => 00001 ; 2 => 00011 ; 3 => 00111
@@ -165,7 +165,7 @@ namespace PasSpectrometerLibraryDemo
         {
             int outputCount = controller.IOOutputConfig;
             if (outputCount <= 0)
-                return null;
+                return new int[0];
 
             int mask = 0;
             // Create a bit map, according to the output number. For example: 1 => 00001 ; 2 => 00011 ; 3 => 00111
@@ -222,7 +222,7 @@ namespace PasSpectrometerLibraryDemo
         {
             int inputCount = controller.IOInputConfig;
             if (inputCount <= 0)
-                return null;
+                return new int[0];
 
             // Read the input:
             List<int> result = new List<int>();
@@ -241,7 +241,7 @@ namespace PasSpectrometerLibraryDemo
         {
             int outputCount = controller.IOOutputConfig;
             if (outputCount <= 0)
-                return null;
+                return new int[0];
 
             // Read the output:
             List<int> result = new List<int>();

@@ -158,8 +158,10 @@ namespace PasSpectrometerLibraryDemo
         {
             // The progress bar shows a marquee while connecting, because no step count is known.
             ProgressBarHelper.SetProgressBarStyle(progressBar, this, ProgressBarStyle.Marquee);
-            // The handlers are added on every connect and removed on disconnect, so each connect
-            // must be paired with one disconnect.
+            // The handlers are added on every connect and removed on disconnect. Those left by a
+            // failed connect are removed first, so each handler is added once.
+            Program.SpectrometerController.PropertyChanged -= OnSpectrometerControllerPropertyChanged;
+            Program.SpectrometerController.SpectrometerPropertyChanged -= OnSpectrometerWrapperPropertyChanged;
             Program.SpectrometerController.PropertyChanged += OnSpectrometerControllerPropertyChanged;
             Program.SpectrometerController.SpectrometerPropertyChanged += OnSpectrometerWrapperPropertyChanged;
 
@@ -569,13 +571,14 @@ namespace PasSpectrometerLibraryDemo
                             else
                             {
                                 Program.SpectrometerController.RemoveSpectrum(spectrum.ID);
-                                ++receivedSpectra;
                             }
+                            ++receivedSpectra;
                         }
 
                         // The kept first spectrum is passed together with the averaged Y values of
-                        // every spectrum added to noise.
+                        // every spectrum added to noise, and removed once the average is made.
                         Guid avg = Program.SpectrometerController.SpectrumWithY(averageSpectrum, noise.PointsAverage.Select(p => p.Spectrum));
+                        Program.SpectrometerController.RemoveSpectrum(averageSpectrum);
                         returnedSpectrum = Program.SpectrometerController.GetSpectrum(avg);
 
                         this.IsHaltEnabled = false;

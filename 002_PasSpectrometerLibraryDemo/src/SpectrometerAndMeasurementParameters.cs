@@ -41,9 +41,9 @@ namespace PasSpectrometerLibraryDemo
                 SubtractDark = parameters.SubtractDark;
                 WavelengthMapping = parameters.WavelengthMapping;
                 MeasurementTypeSample = parameters.MeasurementTypeSample;
-                // Only the reference is copied, so the copy and the source share one
-                // super-sampling object, and an edit through either shows in both.
-                ParametersSuperSampling = parameters.ParametersSuperSampling;
+                // The super-sampling object is copied too, so an edit of the copy leaves the
+                // source as it was.
+                ParametersSuperSampling = new ParametersSuperSampling(parameters.ParametersSuperSampling);
                 PredictionModelPath = parameters.PredictionModelPath;
                 HeadWaitingTime = parameters.HeadWaitingTime;
                 HeadInPattern = parameters.HeadInPattern;
@@ -58,9 +58,8 @@ namespace PasSpectrometerLibraryDemo
                 MultiplexerWaitingTime = parameters.MultiplexerWaitingTime;
                 SwitchingPatternMask = parameters.SwitchingPatternMask;
                 SwitchingOperationCheckInput = parameters.SwitchingOperationCheckInput;
-                // The array reference is shared too. Changing an element through one instance
-                // changes it in the other.
-                SwitchingPatterns = parameters.SwitchingPatterns;
+                // The array is cloned, so changing an element of the copy leaves the source's.
+                SwitchingPatterns = parameters.SwitchingPatterns == null ? null : (int[])parameters.SwitchingPatterns.Clone();
                 FolderName = parameters.FolderName;
                 NumberOfSpectra = parameters.NumberOfSpectra;
                 MeasurementPeriod = parameters.MeasurementPeriod;

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -206,6 +207,14 @@ namespace PasSpectrometerLibrary.Tests
             Assert.Equal(Grey.ToArgb(), Led("pictureBoxReady").ToArgb());
             Assert.True(Find<Button>("buttonConnect").Enabled);
             Assert.False(Find<Button>("buttonGetSpectrum").Enabled);
+
+            // Connecting again with the right file listens to the controller once.
+            ((SpectrometerAndMeasurementParameters)Find<PropertyGrid>("propertyGridSpectometerSettings").SelectedObject).SimulationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Simulation.xml");
+            m_messageBoxes.Clear();
+            ClickAndWait("buttonConnect");
+            Assert.True(SpectrometerController.SpectrometerControllerSingleton.IsReady);
+            Delegate handlers = (Delegate)typeof(SpectrometerController).GetField("SpectrometerPropertyChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SpectrometerController.SpectrometerControllerSingleton);
+            Assert.Single(handlers.GetInvocationList());
         }
 
         [Fact]
@@ -269,10 +278,13 @@ namespace PasSpectrometerLibrary.Tests
 
             GetSpectrum(SpectrumType.AverageSpectrum);
 
-            // The dark it needs and the four samples after the first are counted.
-            Assert.Equal(5, Descriptions.ReceivedSpectra);
+            // The dark it needs and the five samples are counted; of the shown kind (401 points),
+            // the kept first sample included, none stays stored.
+            Assert.Equal(6, Descriptions.ReceivedSpectra);
             Assert.Equal(401, Points.Length);
             Assert.True(YAt(Points, 1200) < 0.6 * Points.Max(el => el.YValues[0]));
+            Dictionary<Guid, PSSSpectrumWrapper> stored = (Dictionary<Guid, PSSSpectrumWrapper>)typeof(SpectrometerController).GetField("m_spectra", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SpectrometerController.SpectrometerControllerSingleton);
+            Assert.DoesNotContain(stored.Values, el => el.SpectrumPoints.Count == 401);
         }
 
         [Theory]
@@ -398,6 +410,13 @@ namespace PasSpectrometerLibrary.Tests
             Assert.Equal(7, restored.Average);
             Assert.Equal(SpectrometerPluginType.PSS2, restored.SpectrometerPluginType);
             Assert.Equal("192.168.100.1", restored.SpectrometerIP);
+
+            // A copy's super-sampling settings and switching patterns are its own.
+            SpectrometerAndMeasurementParameters copy = new SpectrometerAndMeasurementParameters(restored);
+            copy.ParametersSuperSampling.WavelengthMin = 900;
+            copy.SwitchingPatterns[0] = 9;
+            Assert.Equal(850, restored.ParametersSuperSampling.WavelengthMin);
+            Assert.Equal(0, restored.SwitchingPatterns[0]);
         }
     }
 }
