@@ -134,6 +134,9 @@ namespace PSSPluginsWrappers
         {
             get
             {
+                // NaN marks a missing spectrum, as for the sensor temperature.
+                if (m_spectrum == null)
+                    return double.NaN;
                 try
                 {
                     return m_spectrum->GetMaximumValue();

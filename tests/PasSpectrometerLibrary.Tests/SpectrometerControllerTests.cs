@@ -325,6 +325,7 @@ namespace PasSpectrometerLibrary.Tests
             Assert.Throws<WarningException>(() => controller.RestoreRawSpectrum(sample.ID, unknown, MeasurementTypeSample.Absorbance));
             Assert.Throws<WarningException>(() => controller.SpectrumSuperSampling(unknown, XUnit.Nanometers, null, shifted));
             Assert.Throws<WarningException>(() => controller.GetSpectrumIntegrationTime(unknown));
+            Assert.True(double.IsNaN(new PSSSpectrumWrapper().MaximumValue));
         }
 
         [Fact]
@@ -382,6 +383,13 @@ namespace PasSpectrometerLibrary.Tests
                 sample = controller.GetSampleSpectrum(0, 2 * m_time, 1, true, MeasurementTypeSample.Absorbance, XUnit.Nanometers, null, measuredVarious);
                 double[] reflectanceReference = Minus(Values(controller, measuredVarious.ReferenceID), Values(controller, measuredVarious.DarkForReferenceID)).Select(el => 2 * el).ToArray();
                 Close(Expected(MeasurementTypeSample.Absorbance, Minus(Values(controller, sample.RawID), Values(controller, measuredVarious.DarkID)), reflectanceReference, 2 * m_time), Values(sample));
+
+                // A device that reads no pixels measures no dark: both preloads say so.
+                string noPixels = Path.Combine(directory, "noPixels.xml");
+                File.WriteAllText(noPixels, File.ReadAllText(Path.Combine(m_directory, "Simulation.xml")).Replace("<Pixels>256</Pixels>", "<Pixels>0</Pixels>"));
+                controller.Initialize(noPixels, 0, SpectrometerPluginType.Simulation, new HeadParametersChannel[0]);
+                Assert.Throws<WarningException>(() => controller.PreloadReferenceAndGetDarkSpectrum(referenceFile, 0, 1));
+                Assert.Throws<WarningException>(() => controller.PreloadReferenceAndGetDarkSpectrum(referenceFile, 0, 1, 2 * m_time));
             }
             finally
             {

@@ -2376,6 +2376,11 @@ namespace PasSpectrometerLibrarySpectrometerController
                 // over wavelength in nm, without super-sampling.
                 dark = GetDarkSpectrum(channel, reference.IntegrationTime, darkAverage, MeasurementTypeDark.IntensityCounts, XUnit.Nanometers, null);
 
+                if (dark == null)
+                {
+                    throw new WarningException("The dark spectrum can't be measured");
+                }
+
                 return new PreloadedDarkAndReference(null, referenceFileName, dark.ID, reference.ID, reference.IntegrationTime);
             }
             catch (Exception)
@@ -2418,6 +2423,11 @@ namespace PasSpectrometerLibrarySpectrometerController
 
                 // Measured at the sample's integration time rather than the reference's.
                 dark = GetDarkSpectrum(channel, integrationTime, darkAverage, MeasurementTypeDark.IntensityCounts, XUnit.Nanometers, null);
+
+                if (dark == null || darkForReference == null)
+                {
+                    throw new WarningException("The dark spectrum can't be measured");
+                }
 
                 return new PreloadedDarkAndReferenceVariousIntegrationTime(null, referenceFileName, null, dark.ID, reference.ID, darkForReference.ID, integrationTime, reference.IntegrationTime);
             }
