@@ -12,7 +12,7 @@ namespace PSSPluginsWrappers
 
         public unsafe HeadDescription Description => new HeadDescription(m_head->serial.ToString(), m_head->type.ToString());
 
-        public override unsafe void SetIo(std.eu* io)
+        public override unsafe void SetIo(std.digital_io* io)
         {
             m_head->io = io;
         }
@@ -46,7 +46,7 @@ namespace PSSPluginsWrappers
             m_multiplexer = multiplexer;
         }
 
-        public override unsafe void SetIo(std.eu* io)
+        public override unsafe void SetIo(std.digital_io* io)
         {
             m_multiplexer->io = io;
         }

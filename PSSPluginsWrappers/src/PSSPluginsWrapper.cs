@@ -10,19 +10,19 @@ namespace PSSPluginsWrappers
     //FileIo
     public abstract class ISpectraFileIo
     {
-        public abstract unsafe std.ch* Save(std.ch* p0, Garnotix.PSS.Common.Spectrum* spectrum);
+        public abstract unsafe std.wstring* Save(std.wstring* result, Garnotix.PSS.Common.Spectrum* spectrum);
 
         /// <summary>
         /// signalStop lets the caller request a stop while the load is still running.
         /// </summary>
-        public abstract unsafe std.jg* Load(std.jg* p0, std.ch* path, bool* signalStop);
+        public abstract unsafe std.vector_spectrum* Load(std.vector_spectrum* result, std.wstring* path, bool* signalStop);
 
-        public abstract unsafe Garnotix.PSS.Common.Spectrum* LoadRaw(std.ch* path);
+        public abstract unsafe Garnotix.PSS.Common.Spectrum* LoadRaw(std.wstring* path);
     }
     //DigitalIOClient
     public abstract class IDigitalIOClient
     {
-        public abstract unsafe void SetIo(std.eu* io);
+        public abstract unsafe void SetIo(std.digital_io* io);
     }
 
     /// <summary>

@@ -115,8 +115,8 @@ namespace PSSPluginsWrappers
 
         public unsafe string Save(ISpectraFileIo fileIo)
         {
-            std.ch name = new std.ch();
-            std.ch* result = fileIo.Save(&name, m_spectrum);
+            std.wstring name = new std.wstring();
+            std.wstring* result = fileIo.Save(&name, m_spectrum);
             try
             {
                 return result->ToString();
@@ -129,13 +129,13 @@ namespace PSSPluginsWrappers
 
         public static unsafe Collection<PSSSpectrumWrapper> Load(string fileName, ISpectraFileIo fileIo, ref bool signalStop)
         {
-            std.ch path = std.ch.From(fileName);
-            std.jg spectra = new std.jg();
+            std.wstring path = std.wstring.From(fileName);
+            std.vector_spectrum spectra = new std.vector_spectrum();
             try
             {
                 fixed (bool* stop = &signalStop)
                 {
-                    std.jg* result = fileIo.Load(&spectra, &path, stop);
+                    std.vector_spectrum* result = fileIo.Load(&spectra, &path, stop);
                     Collection<PSSSpectrumWrapper> list = new Collection<PSSSpectrumWrapper>();
                     for (Spectrum** item = result->__begin; item < result->__end; item++)
                     {
@@ -153,7 +153,7 @@ namespace PSSPluginsWrappers
 
         public static unsafe PSSSpectrumWrapper LoadRaw(string fileName, ISpectraFileIo fileIo)
         {
-            std.ch path = std.ch.From(fileName);
+            std.wstring path = std.wstring.From(fileName);
             try
             {
                 return new PSSSpectrumWrapper(fileIo.LoadRaw(&path));

@@ -10,7 +10,7 @@ namespace PSSPluginsWrappers
         public unsafe bool Initialize(string pluginsPath)
         {
             Destroy();
-            std.ch path = std.ch.From(pluginsPath);
+            std.wstring path = std.wstring.From(pluginsPath);
             try
             {
                 m_pm = PSSPluginManagerSharedPtrContainer.Create();
@@ -42,7 +42,7 @@ namespace PSSPluginsWrappers
         /// </summary>
         public unsafe HeadWrapper CreateHead(string headName)
         {
-            std.ch name = std.ch.From(headName);
+            std.wstring name = std.wstring.From(headName);
             try
             {
                 SensorHeadBase* head = PSSPluginManager.CreateHead(&name);

@@ -14,17 +14,17 @@ namespace PSSPluginsWrappers
             ((AsciiSpectraFile)m_spectraFileIo->File).SetParameters(fileName, path, fileNameMode, append, headerFormat, spectrumFormat, delimiter, maximumFileSize);
         }
 
-        public override unsafe std.ch* Save(std.ch* p0, Spectrum* spectrum)
+        public override unsafe std.wstring* Save(std.wstring* result, Spectrum* spectrum)
         {
-            return m_spectraFileIo->Save(p0, spectrum);
+            return m_spectraFileIo->Save(result, spectrum);
         }
 
-        public override unsafe std.jg* Load(std.jg* p0, std.ch* path, bool* signalStop)
+        public override unsafe std.vector_spectrum* Load(std.vector_spectrum* result, std.wstring* path, bool* signalStop)
         {
-            return m_spectraFileIo->Load(p0, path, signalStop);
+            return m_spectraFileIo->Load(result, path, signalStop);
         }
 
-        public override unsafe Spectrum* LoadRaw(std.ch* path)
+        public override unsafe Spectrum* LoadRaw(std.wstring* path)
         {
             return m_spectraFileIo->LoadRaw(path);
         }
@@ -53,17 +53,17 @@ namespace PSSPluginsWrappers
             ((SpcSpectraFile)m_spectraFileIo->File).SetParameters(fileName, path, fileNameMode, spectrumFormat, append, maximumFileSize);
         }
 
-        public override unsafe std.ch* Save(std.ch* p0, Spectrum* spectrum)
+        public override unsafe std.wstring* Save(std.wstring* result, Spectrum* spectrum)
         {
-            return m_spectraFileIo->Save(p0, spectrum);
+            return m_spectraFileIo->Save(result, spectrum);
         }
 
-        public override unsafe std.jg* Load(std.jg* p0, std.ch* path, bool* signalStop)
+        public override unsafe std.vector_spectrum* Load(std.vector_spectrum* result, std.wstring* path, bool* signalStop)
         {
-            return m_spectraFileIo->Load(p0, path, signalStop);
+            return m_spectraFileIo->Load(result, path, signalStop);
         }
 
-        public override unsafe Spectrum* LoadRaw(std.ch* path)
+        public override unsafe Spectrum* LoadRaw(std.wstring* path)
         {
             return m_spectraFileIo->LoadRaw(path);
         }
@@ -92,17 +92,17 @@ namespace PSSPluginsWrappers
             ((CpfSpectraFile)m_spectraFileIo->File).SetParameters(fileName, path, fileNameMode, append, maximumFileSize, seriesName, spectraName, sampleName, convertAbsorbanceToReflectance);
         }
 
-        public override unsafe std.ch* Save(std.ch* p0, Spectrum* spectrum)
+        public override unsafe std.wstring* Save(std.wstring* result, Spectrum* spectrum)
         {
-            return m_spectraFileIo->Save(p0, spectrum);
+            return m_spectraFileIo->Save(result, spectrum);
         }
 
-        public override unsafe std.jg* Load(std.jg* p0, std.ch* path, bool* signalStop)
+        public override unsafe std.vector_spectrum* Load(std.vector_spectrum* result, std.wstring* path, bool* signalStop)
         {
-            return m_spectraFileIo->Load(p0, path, signalStop);
+            return m_spectraFileIo->Load(result, path, signalStop);
         }
 
-        public override unsafe Spectrum* LoadRaw(std.ch* path)
+        public override unsafe Spectrum* LoadRaw(std.wstring* path)
         {
             return m_spectraFileIo->LoadRaw(path);
         }

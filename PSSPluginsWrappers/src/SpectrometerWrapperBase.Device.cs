@@ -23,7 +23,7 @@ namespace PSSPluginsWrappers
 
         public unsafe void Initialize(string address)
         {
-            std.ch native = std.ch.From(address);
+            std.wstring native = std.wstring.From(address);
             try
             {
                 m_spectrometer->Device.Initialize(&native);

@@ -14,9 +14,9 @@ namespace Garnotix.PSS.Common
         /// </summary>
         private const double DefaultWaitingTime = 0.1;
 
-        public std.eu* io;
-        public std.ch type;
-        public std.ch serial;
+        public std.digital_io* io;
+        public std.wstring type;
+        public std.wstring serial;
         public double waitingTime;
         public int inPattern;
         public int outPattern;
@@ -73,7 +73,7 @@ namespace Garnotix.PSS.Common
 
     public unsafe struct MultiplexerBase
     {
-        public std.eu* io;
+        public std.digital_io* io;
         public double waitingTime;
         public int patternMask;
         public int checkInput;

@@ -21,7 +21,7 @@ namespace Garnotix.PSS.Common
         /// True when the plugin directory exists (a trailing \ or / is ignored); the manager then
         /// uses the PSS layer until it is destroyed.
         /// </summary>
-        public bool Initialize(std.ch* path)
+        public bool Initialize(std.wstring* path)
         {
             if (!Directory.Exists(path->ToString().TrimEnd('\\', '/')))
             {
@@ -63,7 +63,7 @@ namespace Garnotix.PSS.Common
         /// <summary>
         /// Null for a head name no plugin knows.
         /// </summary>
-        public static SensorHeadBase* CreateHead(std.ch* name)
+        public static SensorHeadBase* CreateHead(std.wstring* name)
         {
             return SensorHeadBase.Create(name->ToString());
         }

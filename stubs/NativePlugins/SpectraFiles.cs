@@ -49,18 +49,18 @@ namespace Garnotix.PSS.Common
             return result;
         }
 
-        public std.ch* Save(std.ch* p0, Spectrum* spectrum)
+        public std.wstring* Save(std.wstring* result, Spectrum* spectrum)
         {
-            return p0->Assign(File.Save(FileSpectrum.From(spectrum)));
+            return result->Assign(File.Save(FileSpectrum.From(spectrum)));
         }
 
-        public std.jg* Load(std.jg* p0, std.ch* path, bool* signalStop)
+        public std.vector_spectrum* Load(std.vector_spectrum* result, std.wstring* path, bool* signalStop)
         {
             Collection<FileSpectrum> spectra = File.Load(path->ToString(), () => *signalStop);
-            return p0->Assign(spectra.Select(spectrum => (IntPtr)spectrum.ToNative()).ToList());
+            return result->Assign(spectra.Select(spectrum => (IntPtr)spectrum.ToNative()).ToList());
         }
 
-        public Spectrum* LoadRaw(std.ch* path)
+        public Spectrum* LoadRaw(std.wstring* path)
         {
             FileSpectrum first = File.Load(path->ToString(), () => false).FirstOrDefault();
             if (first == null)

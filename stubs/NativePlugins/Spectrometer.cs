@@ -26,7 +26,7 @@ namespace Garnotix.PSS.Common
         /// <summary>
         /// The digital I/O heads and multiplexers write through.
         /// </summary>
-        public std.eu io;
+        public std.digital_io io;
         /// <summary>
         /// GCHandle of the SimulatedDevice.
         /// </summary>
@@ -127,7 +127,7 @@ namespace Garnotix.PSS.Common
         /// <summary>
         /// PSS and PSS2: checks the host:port address. Simulation: reads the simulation XML file.
         /// </summary>
-        public unsafe void Initialize(std.ch* address)
+        public unsafe void Initialize(std.wstring* address)
         {
             string text = address->ToString();
             if (m_model == SpectrometerModel.Simulation)

@@ -10,19 +10,19 @@ namespace std
     /// <summary>
     /// Native string: UTF-16 characters in unmanaged memory.
     /// </summary>
-    public unsafe struct ch
+    public unsafe struct wstring
     {
         public char* __data;
         public int __size;
 
-        public static ch From(string text)
+        public static wstring From(string text)
         {
-            ch result = new ch();
+            wstring result = new wstring();
             result.Assign(text);
             return result;
         }
 
-        public ch* Assign(string text)
+        public wstring* Assign(string text)
         {
             Destroy();
             text = text ?? string.Empty;
@@ -33,7 +33,7 @@ namespace std
                 __data[i] = text[i];
             }
             __data[text.Length] = '\0';
-            fixed (ch* self = &this)
+            fixed (wstring* self = &this)
             {
                 return self;
             }
@@ -58,12 +58,12 @@ namespace std
     /// <summary>
     /// Native vector of spectrum pointers; the spectra belong to whoever takes them out.
     /// </summary>
-    public unsafe struct jg
+    public unsafe struct vector_spectrum
     {
         public Spectrum** __begin;
         public Spectrum** __end;
 
-        public jg* Assign(System.Collections.Generic.IList<IntPtr> spectra)
+        public vector_spectrum* Assign(System.Collections.Generic.IList<IntPtr> spectra)
         {
             __begin = (Spectrum**)Marshal.AllocHGlobal(Math.Max(1, spectra.Count) * sizeof(Spectrum*));
             __end = __begin + spectra.Count;
@@ -71,7 +71,7 @@ namespace std
             {
                 __begin[i] = (Spectrum*)spectra[i];
             }
-            fixed (jg* self = &this)
+            fixed (vector_spectrum* self = &this)
             {
                 return self;
             }
@@ -95,7 +95,7 @@ namespace std
     /// The spectrometer's digital I/O as heads and multiplexers see it: outputs are written under
     /// a mask, inputs and outputs are read back as (inputs | outputs &lt;&lt; 8).
     /// </summary>
-    public unsafe struct eu
+    public unsafe struct digital_io
     {
         public IntPtr device;
 
