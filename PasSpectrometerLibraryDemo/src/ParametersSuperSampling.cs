@@ -18,18 +18,18 @@ namespace PasSpectrometerLibraryDemo
         /// defaults. A new property must be added here, in the next constructor and in the getter
         /// below.
         /// </summary>
-        public ParametersSuperSampling(ParametersSuperSampling r)
+        public ParametersSuperSampling(ParametersSuperSampling source)
         {
-            if (r != null)
+            if (source != null)
             {
-                Decay = r.Decay;
-                DestinationCount = r.DestinationCount;
-                ExtendedCount = r.ExtendedCount;
-                FillFactorCompensation = r.FillFactorCompensation;
-                SourceCount = r.SourceCount;
-                WavelengthMax = r.WavelengthMax;
-                WavelengthMin = r.WavelengthMin;
-                XUnit = r.XUnit;
+                Decay = source.Decay;
+                DestinationCount = source.DestinationCount;
+                ExtendedCount = source.ExtendedCount;
+                FillFactorCompensation = source.FillFactorCompensation;
+                SourceCount = source.SourceCount;
+                WavelengthMax = source.WavelengthMax;
+                WavelengthMin = source.WavelengthMin;
+                XUnit = source.XUnit;
             }
         }
 
@@ -37,18 +37,18 @@ namespace PasSpectrometerLibraryDemo
         /// Builds from the plugin's parameters. Wavelengths are converted from metres to nm, for
         /// example 1.65e-6 m becomes 1650 nm.
         /// </summary>
-        public ParametersSuperSampling(SuperSamplingParameters r)
+        public ParametersSuperSampling(SuperSamplingParameters source)
         {
-            if (r != null)
+            if (source != null)
             {
-                Decay = r.Decay;
-                ExtendedCount = r.ExtendedCount;
-                FillFactorCompensation = r.FillFactorCompensation;
-                SourceCount = r.SourceCount;
-                WavelengthMax = PasCollections.MToNm(r.WavelengthMax);
-                WavelengthMin = PasCollections.MToNm(r.WavelengthMin);
-                DestinationCount = r.DestinationCount;
-                XUnit = r.XUnit;
+                Decay = source.Decay;
+                ExtendedCount = source.ExtendedCount;
+                FillFactorCompensation = source.FillFactorCompensation;
+                SourceCount = source.SourceCount;
+                WavelengthMax = PasCollections.MToNm(source.WavelengthMax);
+                WavelengthMin = PasCollections.MToNm(source.WavelengthMin);
+                DestinationCount = source.DestinationCount;
+                XUnit = source.XUnit;
             }
         }
 

@@ -1630,7 +1630,7 @@ namespace PasSpectrometerLibrarySpectrometerController
             // Returns a new wrapper owned by the caller; the input spectrum is never disposed
             // here. Every helper created on the way is disposed in finally.
             PSSSpectrumWrapper substracted = null;
-            PSSSpectrumWrapper norman = null;
+            PSSSpectrumWrapper reference = null;
 
             PSSSpectrumWrapper intermediate = null;
             PSSSpectrumWrapper result = null;
@@ -1652,20 +1652,20 @@ namespace PasSpectrometerLibrarySpectrometerController
                         // Guid.Empty is not in storage.
                         substracted = spectrum.Subtract(m_spectra[preloadedDarkAndReference.DarkID]);
 
-                        PreloadedDarkAndReferenceVariousIntegrationTime tmp = preloadedDarkAndReference as PreloadedDarkAndReferenceVariousIntegrationTime;
+                        PreloadedDarkAndReferenceVariousIntegrationTime variousIntegrationTimePreload = preloadedDarkAndReference as PreloadedDarkAndReferenceVariousIntegrationTime;
                         // A various-integration-time preload corrects the reference with its own
                         // dark, taken at the reference's integration time. Otherwise sample and
                         // reference share the one dark.
-                        Guid idDarkForReference = tmp != null ? tmp.DarkForReferenceID : preloadedDarkAndReference.DarkID;
+                        Guid idDarkForReference = variousIntegrationTimePreload != null ? variousIntegrationTimePreload.DarkForReferenceID : preloadedDarkAndReference.DarkID;
 
-                        norman = m_spectra[preloadedDarkAndReference.ReferenceID].Subtract(m_spectra[idDarkForReference]);
+                        reference = m_spectra[preloadedDarkAndReference.ReferenceID].Subtract(m_spectra[idDarkForReference]);
                     }
                     else
                     {
                         substracted = new PSSSpectrumWrapper(spectrum);
                         // Without dark subtraction, the preloaded reference is used as loaded. It
                         // is prepared even for types that need no reference.
-                        norman = new PSSSpectrumWrapper(m_spectra[preloadedDarkAndReference.ReferenceID]);
+                        reference = new PSSSpectrumWrapper(m_spectra[preloadedDarkAndReference.ReferenceID]);
                     }
                 }
                 else
@@ -1676,9 +1676,9 @@ namespace PasSpectrometerLibrarySpectrometerController
                         // KeyNotFoundException.
                         substracted = spectrum.Subtract(m_darkRaws[channel]);
                         // The reference is only prepared when one is kept for the channel and the
-                        // type needs it; otherwise norman stays null. With variousIntegrationTime,
+                        // type needs it; otherwise reference stays null. With variousIntegrationTime,
                         // the reference is corrected with the channel's dark-for-reference.
-                        norman = IsReferenceReady(channel) && measurementType.IsReferenceRequired() ? m_referenceRaws[channel].Subtract(variousIntegrationTime ? m_darkForReferenceRaws[channel] : m_darkRaws[channel]) : null;
+                        reference = IsReferenceReady(channel) && measurementType.IsReferenceRequired() ? m_referenceRaws[channel].Subtract(variousIntegrationTime ? m_darkForReferenceRaws[channel] : m_darkRaws[channel]) : null;
                     }
                     else
                     {
@@ -1686,7 +1686,7 @@ namespace PasSpectrometerLibrarySpectrometerController
 
                         if (IsReferenceReady(channel) && measurementType.IsReferenceRequired())
                         {
-                            norman = new PSSSpectrumWrapper(m_referenceRaws[channel]);
+                            reference = new PSSSpectrumWrapper(m_referenceRaws[channel]);
                         }
                     }
                 }
@@ -1708,11 +1708,11 @@ namespace PasSpectrometerLibrarySpectrometerController
                     #region Cases which require a reference
 
                     case MeasurementTypeSample.Transmission:
-                        intermediate = substracted.Transmittance(norman);
+                        intermediate = substracted.Transmittance(reference);
                         break;
 
                     case MeasurementTypeSample.Reflectance:
-                        intermediate = substracted.Reflectance(norman);
+                        intermediate = substracted.Reflectance(reference);
                         break;
 
                     #endregion
@@ -1723,11 +1723,11 @@ namespace PasSpectrometerLibrarySpectrometerController
                         break;
 
                     case MeasurementTypeSample.Absorbance:
-                        intermediate = substracted.Absorbance(norman);
+                        intermediate = substracted.Absorbance(reference);
                         break;
 
                     case MeasurementTypeSample.KubelkaMunk:
-                        intermediate = substracted.KubelkaMunk(norman);
+                        intermediate = substracted.KubelkaMunk(reference);
                         break;
 
                     #endregion
@@ -1758,9 +1758,9 @@ namespace PasSpectrometerLibrarySpectrometerController
                     substracted.Dispose();
                 }
 
-                if (norman != null)
+                if (reference != null)
                 {
-                    norman.Dispose();
+                    reference.Dispose();
                 }
 
                 if (intermediate != null)
@@ -2125,7 +2125,7 @@ namespace PasSpectrometerLibrarySpectrometerController
         /// </summary>
         internal Spectrum LoadRawSpectrum(string fileName, AsciiDelimiter delimiter)
         {
-            PSSSpectrumWrapper spectra = null;
+            PSSSpectrumWrapper spectrum = null;
 
             try
             {
@@ -2149,7 +2149,7 @@ namespace PasSpectrometerLibrarySpectrometerController
                     #endregion
 
                     #region Load spectra
-                    spectra = m_spc.LoadRaw(fileName);
+                    spectrum = m_spc.LoadRaw(fileName);
                     #endregion
                 }
                 else if (string.Compare(Path.GetExtension(fileName), ".CPF", StringComparison.CurrentCultureIgnoreCase) == 0)
@@ -2171,7 +2171,7 @@ namespace PasSpectrometerLibrarySpectrometerController
                     #region Load spectra
                     bool readonlyFile = (FileAttributes.ReadOnly & File.GetAttributes(fileName)) > 0;
 
-                    spectra = m_cpf.LoadRaw(fileName);
+                    spectrum = m_cpf.LoadRaw(fileName);
 
                     if (!readonlyFile)
                     {
@@ -2196,25 +2196,25 @@ namespace PasSpectrometerLibrarySpectrometerController
                     #endregion
                     #region Load spectra
                     m_ascii.SetParameters(string.Empty, string.Empty, FileNameMode.File, true, AsciiHeaderFormat.OnlyHeader, SpectrumFormatAscii.WavelengthDotValue, delimiter, 0);
-                    spectra = m_ascii.LoadRaw(fileName);
+                    spectrum = m_ascii.LoadRaw(fileName);
                     #endregion
                 }
 
-                double max = spectra.MaximumValue;
+                double max = spectrum.MaximumValue;
                 Guid idSpectrum = Guid.NewGuid();
 
-                AddSpectrum(idSpectrum, spectra);
+                AddSpectrum(idSpectrum, spectrum);
 
-                return (new Spectrum(spectra, idSpectrum, max));
+                return (new Spectrum(spectrum, idSpectrum, max));
             }
             catch (Exception)
             {
                 #region Destroy loaded spectra if any problem on the prediction/after that
-                if (spectra != null)
+                if (spectrum != null)
                 {
-                    spectra.Dispose();
+                    spectrum.Dispose();
                 }
-                spectra = null;
+                spectrum = null;
                 #endregion
                 throw;
             }
@@ -2461,11 +2461,11 @@ namespace PasSpectrometerLibrarySpectrometerController
             // Does nothing unless the controller is ready and a head is attached to the channel.
             if (m_ready && m_heads != null && m_heads.ContainsKey(channel))
             {
-                HeadWrapper el = m_heads[channel];
+                HeadWrapper head = m_heads[channel];
 
-                if (el != null)
+                if (head != null)
                 {
-                    el.UseInternalRef(use);
+                    head.UseInternalRef(use);
                 }
             }
         }
@@ -2511,13 +2511,13 @@ namespace PasSpectrometerLibrarySpectrometerController
         public void SetTriggersParametersPSS(bool startTrigger, TriggerModePSS triggerMode0, double triggerDebounceDelay0, TriggerModePSS triggerMode1, double triggerDebounceDelay1, double triggerTimeout)
         {
             // Does nothing unless the spectrometer is a SpectrometerWrapperPSS.
-            SpectrometerWrapperPSS spc = m_spectrometer as SpectrometerWrapperPSS;
-            if (spc == null)
+            SpectrometerWrapperPSS spectrometer = m_spectrometer as SpectrometerWrapperPSS;
+            if (spectrometer == null)
             {
                 return;
             }
 
-            spc.SetTriggersParameters(startTrigger, triggerMode0, triggerDebounceDelay0, triggerMode1, triggerDebounceDelay1, triggerTimeout);
+            spectrometer.SetTriggersParameters(startTrigger, triggerMode0, triggerDebounceDelay0, triggerMode1, triggerDebounceDelay1, triggerTimeout);
         }
 
         /// <summary>
@@ -2532,13 +2532,13 @@ namespace PasSpectrometerLibrarySpectrometerController
         {
             // Does nothing unless the spectrometer is a SpectrometerWrapperPSS2; the same holds
             // for SetAdditionalParameters.
-            SpectrometerWrapperPSS2 spc = m_spectrometer as SpectrometerWrapperPSS2;
-            if (spc == null)
+            SpectrometerWrapperPSS2 spectrometer = m_spectrometer as SpectrometerWrapperPSS2;
+            if (spectrometer == null)
             {
                 return;
             }
 
-            spc.SetTriggersParameters(scanTriggerMode, sweepTriggerMode, triggerSignalMode, scanTriggerPort, sweepTriggerPort);
+            spectrometer.SetTriggersParameters(scanTriggerMode, sweepTriggerMode, triggerSignalMode, scanTriggerPort, sweepTriggerPort);
         }
 
         /// <summary>
@@ -2546,13 +2546,13 @@ namespace PasSpectrometerLibrarySpectrometerController
         /// </summary>
         public void SetAdditionalParameters(int fscanTransferBlocks)
         {
-            SpectrometerWrapperPSS2 spc = m_spectrometer as SpectrometerWrapperPSS2;
-            if (spc == null)
+            SpectrometerWrapperPSS2 spectrometer = m_spectrometer as SpectrometerWrapperPSS2;
+            if (spectrometer == null)
             {
                 return;
             }
 
-            spc.SetAdditionalParameters(fscanTransferBlocks);
+            spectrometer.SetAdditionalParameters(fscanTransferBlocks);
         }
 
         /// <summary>
@@ -2652,16 +2652,16 @@ namespace PasSpectrometerLibrarySpectrometerController
                 throw new WarningException("The predictor SlQuanPredict doesn't exist");
             }
 
-            PredictorWrapperSlQuanPredict tmp = m_predictorSlQuanPredict as PredictorWrapperSlQuanPredict;
+            PredictorWrapperSlQuanPredict predictor = m_predictorSlQuanPredict as PredictorWrapperSlQuanPredict;
 
-            if (tmp == null)
+            if (predictor == null)
             {
                 throw new WarningException("The predictor is not SlQuanPredict");
             }
 
             // Parameters are set on the shared predictor right before predicting, so they apply to
             // this prediction and stay until set again.
-            tmp.SetParameters(calibration, model, darkCorrected);
+            predictor.SetParameters(calibration, model, darkCorrected);
 
             return Predict(m_predictorSlQuanPredict, model, calibration, dark, reference, sample, darkForReference);
         }
@@ -2703,14 +2703,14 @@ namespace PasSpectrometerLibrarySpectrometerController
                 throw new WarningException("The predictor LayerThickness doesn't exist");
             }
 
-            PredictorWrapperLayerThickness tmp = m_predictorLayerThickness as PredictorWrapperLayerThickness;
+            PredictorWrapperLayerThickness predictor = m_predictorLayerThickness as PredictorWrapperLayerThickness;
 
-            if (tmp == null)
+            if (predictor == null)
             {
                 throw new WarningException("The predictor is not Layer Thickness");
             }
 
-            tmp.SetParameters(refractiveIndex, minimalThickness, maximalThickness, fftThreshold, darkCorrected);
+            predictor.SetParameters(refractiveIndex, minimalThickness, maximalThickness, fftThreshold, darkCorrected);
 
             // Layer thickness has no model; the fixed name "LayerThickness" is reported as
             // calibration.
@@ -2762,14 +2762,14 @@ namespace PasSpectrometerLibrarySpectrometerController
                 throw new WarningException("The predictor SimcaQ doesn't exist");
             }
 
-            PredictorWrapperSimcaQPredict tmp = m_predictorSimcaQ as PredictorWrapperSimcaQPredict;
+            PredictorWrapperSimcaQPredict predictor = m_predictorSimcaQ as PredictorWrapperSimcaQPredict;
 
-            if (tmp == null)
+            if (predictor == null)
             {
                 throw new WarningException("The predictor is not SimcaQ");
             }
 
-            tmp.SetParameters(modelName, projectName, darkCorrected, xUnit, yUnit, wavelengthMax, wavelengthMin, password, oemLicenseFilePassword);
+            predictor.SetParameters(modelName, projectName, darkCorrected, xUnit, yUnit, wavelengthMax, wavelengthMin, password, oemLicenseFilePassword);
 
             // projectName is reported as model and modelName as calibration.
             return Predict(m_predictorSimcaQ, projectName, modelName, dark, reference, sample, darkForReference);
@@ -2826,14 +2826,14 @@ namespace PasSpectrometerLibrarySpectrometerController
                 throw new WarningException("The predictor OLUP doesn't exist");
             }
 
-            PredictorWrapperOlupPredict tmp = m_predictorOlup as PredictorWrapperOlupPredict;
+            PredictorWrapperOlupPredict predictor = m_predictorOlup as PredictorWrapperOlupPredict;
 
-            if (tmp == null)
+            if (predictor == null)
             {
                 throw new WarningException("The predictor is not OLUP");
             }
 
-            tmp.SetParameters(modelName, darkCorrected, resultLevel, outlierDetection, doPretreatments, usedComponents, xUnit, yUnit, olupSigned, wavelengthMax, wavelengthMin, password);
+            predictor.SetParameters(modelName, darkCorrected, resultLevel, outlierDetection, doPretreatments, usedComponents, xUnit, yUnit, olupSigned, wavelengthMax, wavelengthMin, password);
 
             // The model name is reported as model, with no calibration.
             return Predict(m_predictorOlup, modelName, string.Empty, dark, reference, sample, darkForReference);
