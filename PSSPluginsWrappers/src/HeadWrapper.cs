@@ -18,10 +18,10 @@ namespace PSSPluginsWrappers
         protected virtual void Dispose(bool disposing)
         {
             if (disposing == true)
-                this.m_dispose();
+                this.Release();
             else
             {
-                this.m_dispose();
+                this.Release();
             }
         }
 
@@ -31,7 +31,7 @@ namespace PSSPluginsWrappers
             GC.SuppressFinalize(this);
         }
 
-        private void m_dispose()
+        private void Release()
         {
             this.Destroy();
         }

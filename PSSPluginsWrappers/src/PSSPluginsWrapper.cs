@@ -202,8 +202,8 @@ namespace PSSPluginsWrappers
             // The lists are copied so later changes to the caller's collections do not reach these
             // properties; a null list stays null here, unlike the internal constructor, which
             // always sets empty lists.
-            m_p = ((p == null) ? null : new Collection<double>((IList<double>)p));
-            m_q = ((q == null) ? null : new Collection<double>((IList<double>)q));
+            m_p = ((p == null) ? null : new Collection<double>(p));
+            m_q = ((q == null) ? null : new Collection<double>(q));
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace PSSPluginsWrappers
 
         private double m_wavelengthMax;
 
-        private double m_WavelengthMin;
+        private double m_wavelengthMin;
 
         private XUnit m_xUnit;
 
@@ -304,7 +304,7 @@ namespace PSSPluginsWrappers
             m_fillFactorCompensation = false;
             m_sourceCount = 0;
             m_wavelengthMax = 0;
-            m_WavelengthMin = 0;
+            m_wavelengthMin = 0;
             m_xUnit = XUnit.Pixel;
             m_decay = decay;
             m_destinationCount = destinationCount;
@@ -312,7 +312,7 @@ namespace PSSPluginsWrappers
             m_sourceCount = sourceCount;
             m_fillFactorCompensation = fillFactorCompensation;
             m_wavelengthMax = wavelengthMax;
-            m_WavelengthMin = wavelengthMin;
+            m_wavelengthMin = wavelengthMin;
             m_xUnit = xUnit;
         }
         /// <summary>
@@ -326,7 +326,7 @@ namespace PSSPluginsWrappers
             m_fillFactorCompensation = false;
             m_sourceCount = 0;
             m_wavelengthMax = 0;
-            m_WavelengthMin = 0;
+            m_wavelengthMin = 0;
             m_xUnit = XUnit.Pixel;
         }
         public double Decay
@@ -407,11 +407,11 @@ namespace PSSPluginsWrappers
         {
             get
             {
-                return m_WavelengthMin;
+                return m_wavelengthMin;
             }
             set
             {
-                m_WavelengthMin = value;
+                m_wavelengthMin = value;
             }
         }
 
@@ -436,7 +436,7 @@ namespace PSSPluginsWrappers
                 // Empty means every field still holds the value the parameterless constructor
                 // sets, with Pixel as the default unit; any single change, even one to XUnit
                 // alone, makes the parameters count as set.
-                return (0 == m_decay) && (0 == m_destinationCount) && (0 == m_extendedCount) && !m_fillFactorCompensation && (0 == m_sourceCount) && (0 == m_wavelengthMax) && (0 == m_WavelengthMin) && (XUnit.Pixel == m_xUnit);
+                return (0 == m_decay) && (0 == m_destinationCount) && (0 == m_extendedCount) && !m_fillFactorCompensation && (0 == m_sourceCount) && (0 == m_wavelengthMax) && (0 == m_wavelengthMin) && (XUnit.Pixel == m_xUnit);
             }
         }
     }
@@ -456,11 +456,10 @@ namespace PSSPluginsWrappers
 
         public override int GetIOInputConfig()
         {
-            var val = base.GetIOInputConfig();
             // The base layer reports six input ports for this model, but only four are exposed to
             // callers; any other count means the wrapper is bound to the wrong instrument, so it
             // throws instead of guessing a mapping.
-            if (6 != val)
+            if (6 != base.GetIOInputConfig())
                 throw new ArgumentException("Unexpected input ports number");
             return 4;
         }
@@ -488,10 +487,9 @@ namespace PSSPluginsWrappers
 
         public override int GetIOInputConfig()
         {
-            var val = base.GetIOInputConfig();
             // This model reports ten input ports and exposes eight; a different count is rejected
             // so a mismatched wrapper fails at once rather than misreading inputs.
-            if (10 != val)
+            if (10 != base.GetIOInputConfig())
                 throw new ArgumentException("Unexpected input ports number");
             return 8;
         }
@@ -501,7 +499,7 @@ namespace PSSPluginsWrappers
             // Outputs on this model sit eight bits above the input range, so the 16-bit mask is
             // shifted up before ReadIO and the result shifted back and trimmed to 16 bits. For
             // example, mask 0x0003 reads bits 0x0300, and a raw 0x0200 comes back as 0x0002.
-            return ((int)ReadIO((mask & 0xFFFF) << 8) >> 8) & 0xFFFF;
+            return (ReadIO((mask & 0xFFFF) << 8) >> 8) & 0xFFFF;
         }
 
         protected override unsafe void SetParameters(double time, bool dark, bool reference, int average)

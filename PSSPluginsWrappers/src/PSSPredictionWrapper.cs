@@ -27,15 +27,15 @@ namespace PSSPluginsWrappers
             m_spectrum = spectrum;
         }
 
-        protected virtual void Dispose(bool native)
+        protected virtual void Dispose(bool disposing)
         {
-            if (native == true)
+            if (disposing == true)
             {
                 this.Destroy();
             }
             else
             {
-                this.m_dispose();
+                this.Release();
             }
         }
 
@@ -45,7 +45,7 @@ namespace PSSPluginsWrappers
             GC.SuppressFinalize(this);
         }
 
-        private void m_dispose()
+        private void Release()
         {
             Destroy();
         }

@@ -30,13 +30,13 @@ namespace PSSPluginsWrappers
         /// <summary>
         /// Both branches end in Destroy, so the native spectrum is freed either way.
         /// </summary>
-        protected virtual void Dispose(bool native)
+        protected virtual void Dispose(bool disposing)
         {
-            if (native == true)
+            if (disposing == true)
                 Destroy();
             else
             {
-                this.m_dispose();
+                this.Release();
             }
         }
 
@@ -46,7 +46,7 @@ namespace PSSPluginsWrappers
             GC.SuppressFinalize(this);
         }
 
-        private unsafe void m_dispose()
+        private unsafe void Release()
         {
             Destroy();
         }
@@ -106,13 +106,7 @@ namespace PSSPluginsWrappers
                 // long as the wavelength vector.
                 while (n < m_spectrum->wavelengths.__end - m_spectrum->wavelengths.__begin)
                 {
-                    var xVal = m_spectrum->wavelengths.__begin;
-                    var xp = &xVal[n];
-
-                    var yVal = m_spectrum->values.__begin;
-                    var yp = &yVal[n];
-
-                    data.Add(new SpectrumData(*xp, *yp));
+                    data.Add(new SpectrumData(m_spectrum->wavelengths.__begin[n], m_spectrum->values.__begin[n]));
                     n++;
                 }
                 return data;

@@ -15,10 +15,10 @@ namespace PSSPluginsWrappers
         protected virtual void Dispose(bool disposing)
         {
             if (disposing == true)
-                this.m_dispose();
+                this.Release();
             else
             {
-                this.m_dispose();
+                this.Release();
             }
         }
 
@@ -28,7 +28,7 @@ namespace PSSPluginsWrappers
             GC.SuppressFinalize(this);
         }
 
-        private void m_dispose()
+        private void Release()
         {
             Destroy();
         }

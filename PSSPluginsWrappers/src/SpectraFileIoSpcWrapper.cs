@@ -17,10 +17,10 @@ namespace PSSPluginsWrappers
         protected virtual void Dispose(bool disposing)
         {
             if (disposing == true)
-                this.m_dispose();
+                this.Release();
             else
             {
-                this.m_dispose();
+                this.Release();
             }
         }
 
@@ -30,7 +30,7 @@ namespace PSSPluginsWrappers
             GC.SuppressFinalize(this);
         }
 
-        private void m_dispose()
+        private void Release()
         {
             this.Destroy();
         }

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System;
+using System.Runtime.CompilerServices;
 using PSSPluginsWrappers;
 using Garnotix.PSS.Common;
 
@@ -14,7 +15,7 @@ namespace PSSPluginsWrappers
         /// <summary>
         /// Synchronized makes subscribing and unsubscribing lock on this instance.
         /// </summary>
-        [method: global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+        [method: MethodImpl(MethodImplOptions.Synchronized)]
         public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// Chains to the parameterless constructor so every native pointer starts null before the
@@ -86,10 +87,10 @@ namespace PSSPluginsWrappers
         protected virtual void Dispose(bool disposing)
         {
             if (disposing == true)
-                this.m_dispose();
+                this.Release();
             else
             {
-                this.m_dispose();
+                this.Release();
             }
         }
 
@@ -99,16 +100,16 @@ namespace PSSPluginsWrappers
             GC.SuppressFinalize(this);
         }
 
-        private void m_dispose()
+        private void Release()
         {
             this.Destroy();
         }
-        [global::System.Runtime.CompilerServices.SpecialName]
-        protected void raise_PropertyChanged(global::System.Object value0, global::System.ComponentModel.PropertyChangedEventArgs value1)
+        [SpecialName]
+        protected void raise_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var __handler = this.PropertyChanged;
-            if (__handler != null)
-                __handler(value0, value1);
+            var handler = this.PropertyChanged;
+            if (handler != null)
+                handler(sender, e);
         }
     }
 }
