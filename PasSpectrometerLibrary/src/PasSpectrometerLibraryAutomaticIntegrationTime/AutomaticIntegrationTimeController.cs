@@ -163,7 +163,7 @@ namespace PasSpectrometerLibraryAutomaticIntegrationTime
                 maxSignal = spectrumData.RawMaximum;
                 // 65535 is the 16-bit count ceiling; the signal counts as saturated there even if
                 // the target maximum is higher.
-                if ((maxSignal >= 65535d)
+                if ((maxSignal >= UInt16.MaxValue)
                     || (maxSignal > desiredSignalMax))
                 {
                     if (wrongDef)
